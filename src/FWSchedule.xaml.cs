@@ -68,7 +68,7 @@ namespace mdaTool
 
     public void UpdateFWScheduleSettings()
     {
-      List<MDATreeNode> NodeList = Util.MainWindow.root.FindVisualChildren<TreeViewItem>().Select(treeNode =>
+      List<MDATreeNode> NodeList = MainWindow.FindVisualChildren<TreeViewItem>(Util.MainWindow.root).Select(treeNode =>
       {
         return (MDATreeNode)treeNode.Tag;
       }).Where(mdaNode =>
@@ -248,7 +248,7 @@ namespace mdaTool
           {
             Util.Log($"{UniqueID} fw update time up, start update");
             IsUpdating = true;
-            List<MDATreeNode> NodeList = Util.MainWindow.root.FindVisualChildren<TreeViewItem>().Select(treeNode =>
+            List<MDATreeNode> NodeList = MainWindow.FindVisualChildren<TreeViewItem>(Util.MainWindow.root).Select(treeNode =>
             {
               return (MDATreeNode)treeNode.Tag;
             }).Where(mdaNode =>

@@ -3,8 +3,6 @@ using mdaTool.actionbar;
 using mdaTool.factory;
 using mdaTool.Services;
 using MQTTnet;
-using MQTTnet.Client.Connecting;
-using MQTTnet.Client.Options;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -112,7 +110,7 @@ namespace mdaTool
                             this.BuildTree(this.treeView, XDocument.Load(Util.TreePath), false);
                             // A count of exactly one visual TreeViewItem under root means only the
                             // root itself exists, so the repository is treated as empty.
-                            this.UpdateEmptyRepository(this.FindVisualChildren<TreeViewItem>(this.root).Count == 1);
+                            this.UpdateEmptyRepository(FindVisualChildren<TreeViewItem>(this.root).Count == 1);
                             if (File.Exists(Util.TreePath))
                             {
                                 File.Delete(Util.TreePath);
@@ -195,7 +193,7 @@ namespace mdaTool
 
                     // The device list is captured before the main window is hidden, so the agent
                     // window receives the current tree nodes.
-                    List<TreeViewItem> tList = this.FindVisualChildren<TreeViewItem>(this.root);
+                    List<TreeViewItem> tList = FindVisualChildren<TreeViewItem>(this.root);
                     // Any existing agent window is told to close before Util.AgentMode is
                     // replaced, so the old and new agent windows are never both registered there.
                     Util.AgentMode?.AboutToClose(true);
@@ -373,7 +371,7 @@ namespace mdaTool
 
             CancellationTokenSource tokenSource = new CancellationTokenSource();
             _tokenSourceList.Add(tokenSource);
-            List<TreeViewItem> treeList = this.FindVisualChildren<TreeViewItem>(this.root);
+            List<TreeViewItem> treeList = FindVisualChildren<TreeViewItem>(this.root);
 
             foreach (TreeViewItem item in treeList)
             {

@@ -1,6 +1,4 @@
 using mdaTool.pop;
-using mdaTool.User_Control;
-using mdaTool.Util;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -17,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Valrelio.MDATool.Util;
 using Timer = System.Timers.Timer;
 
 namespace mdaTool

@@ -1,7 +1,6 @@
 using mdaTool.style;
 using mdaTool.pop;
 using Microsoft.Win32;
-using Iteedee.ApkReader;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -37,7 +36,6 @@ using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Windows.Threading;
 using Amazon.CognitoIdentityProvider;
-using mdaTool.api;
 using System.Web;
 
 namespace mdaTool
@@ -666,14 +664,13 @@ namespace mdaTool
             NotifyIconMda.MouseDoubleClick += new Forms.MouseEventHandler(NotifyIconMda_MouseDoubleClick);
             NotifyIconMda.Visible = true;
 
-            Forms.ContextMenu contextMenu = new Forms.ContextMenu();
-            Forms.MenuItem item = new Forms.MenuItem()
+            Forms.ContextMenuStrip contextMenu = new Forms.ContextMenuStrip();
+            Forms.ToolStripMenuItem item = new Forms.ToolStripMenuItem()
             {
-                Index = 1,
                 Text = CultureHelper.Translate("Exit_")
             };
-            contextMenu.MenuItems.Add(item);
-            NotifyIconMda.ContextMenu = contextMenu;
+            contextMenu.Items.Add(item);
+            NotifyIconMda.ContextMenuStrip = contextMenu;
             item.Click += new EventHandler(NotifyIconMenuItem_Close_Click);
         }
 

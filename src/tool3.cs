@@ -776,7 +776,7 @@ namespace mdaTool {
             // bytes stay zero for a read.
             byte[] Command = new byte[15] { 0x3E, 0x30, 0x31, 0x67, 0xE0, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x0D };
             Command[5] = timerSetting;
-            byte[] response = await Communication.SendCommand(ip, Command);
+            byte[] response = await Communication.Send(ip, Command, 4660);
             return response;
         }
 
@@ -887,7 +887,7 @@ namespace mdaTool {
         public async Task<string> AsyncReadMACAddress(byte[] command, string ip, int port = 4660) {
             string mac = "";
             // The port parameter is not passed on here, so the Communication default port is used.
-            byte[] response = await Communication.SendCommand(ip, command);
+            byte[] response = await Communication.Send(ip, command, 4660);
             byte[] mac_bytes = new byte[6];
             for (int i = 0; i < mac_bytes.Length; i++) {
                 // The MAC address is read from reply bytes 6..11, so the reply must be at least 12
@@ -901,7 +901,7 @@ namespace mdaTool {
 
         public async Task<string> AsyncReadNetworkSettings(byte[] command, string ip, int port = 4660) {
             string ip4addr = "";
-            byte[] response = await Communication.SendCommand(ip, command);
+            byte[] response = await Communication.Send(ip, command, 4660);
             byte[] ipConvert = new byte[4];
             for (int i = 0; i < ipConvert.Length; i++) {
                 ipConvert[i] = response[i + 6];
@@ -1761,6 +1761,9 @@ namespace mdaTool {
         public string device_description { get; set; }
         public int Json_version { get; set; }
         public string model_name { get; set; }
+        public string device_type { get; set; }
+        public string sub_type { get; set; }
+        public string OTAdownloadPath { get; set; }
         public List<Functions> functions { get; set; }
     }
     public class Functions {

@@ -1,6 +1,3 @@
-using mdaTool.Enumerations;
-using mdaTool.Language;
-using MQTTnet.Client;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
@@ -11,11 +8,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using static mdaTool.MainWindow;
-using static mdaTool.WakeOnLAN;
 using static mdaTool.Util;
 using System.Diagnostics.Eventing.Reader;
 using System.Security.Policy;
-using Amazon.Runtime.Internal.Transform;
 using System.Windows.Interop;
 using Amazon.Runtime;
 using System.Xml.Serialization;

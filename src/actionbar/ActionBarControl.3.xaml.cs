@@ -1,4 +1,3 @@
-using mdaTool.actionbar.deviceselect;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using MDAWCFComponent;
 
 
 namespace mdaTool.actionbar

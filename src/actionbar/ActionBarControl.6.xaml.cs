@@ -10,7 +10,6 @@ using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
-using MQTTnet.Server;
 using System.Windows.Input;
 using Xceed.Wpf.Toolkit;
 using Newtonsoft.Json.Linq;

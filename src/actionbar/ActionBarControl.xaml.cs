@@ -12,10 +12,8 @@ using System.Windows.Controls;
 using Amazon.CognitoIdentityProvider;
 using Amazon.CognitoIdentityProvider.Model;
 using Ionic.Zlib;
-using IteeCloudAuth;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MQTTnet.Client.Connections;
 using ZXing;
 
 namespace mdaTool.actionbar

@@ -6,10 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using mdaTool.pop;
-using MainWindow;
+using static mdaTool.MainWindow;
 using mdaTool.Properties;
 using System.Threading.Tasks;
-using Converter;
 using System.Collections.ObjectModel;
 
 /// <summary>

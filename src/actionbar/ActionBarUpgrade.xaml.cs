@@ -570,7 +570,7 @@ namespace mdaTool.actionbar
             {
                 _embeddedDeviceList.Add(device);
             }
-            var fwDlg = new EmbeddedFWUpdateTabDialog(_embeddedDeviceList, false, openDialog.FileName);
+            var fwDlg = new EmbeddedFWUpdateTabDialog(_embeddedDeviceList, false, openDialog.FileName, null, null, null);
             fwDlg.ShowDialog();
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using mda_command_lib.src;
 
 namespace mdaTool.factory
 {

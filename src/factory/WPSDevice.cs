@@ -1,4 +1,3 @@
-using mdaTool.V3Data;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Threading;

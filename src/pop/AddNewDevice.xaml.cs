@@ -507,7 +507,7 @@ namespace mdaTool.pop
             else if (Util.IsLCD(type))
             {
                 // LCD screens have a dedicated identify command, so there is no toggling here.
-                await MdaCommand.Instance.AsyncCommunicate(Util.LCD_IDENTIFIED, ip);
+                await MdaCommand.Instance.AsyncCommunicate(Util.LCD_IDENTIFIED, ip, 5040);
             }
         }
         /// <summary>

@@ -1,4 +1,4 @@
-using mdaTool.actionbar.APPInfoSetting;
+using static mdaTool.actionbar.APPInfoSetting;
 using System;
 using System.Collections.Generic;
 using System.Linq;

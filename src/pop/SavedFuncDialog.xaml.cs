@@ -77,7 +77,7 @@ namespace mdaTool.pop
                     $"{CultureHelper.Translate("Data_lost_Text1")}",
                     CultureHelper.Translate("BtnYes"),
                     CultureHelper.Translate("BtnCancel"),
-                    addCheckBox: false);
+                    false);
                 d.ShowDialog();
                 if (d.DialogResult == true)
                 {

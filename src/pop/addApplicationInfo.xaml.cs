@@ -1,4 +1,4 @@
-using mdaTool.actionbar.APPInfoSetting;
+using static mdaTool.actionbar.APPInfoSetting;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Xceed.Wpf.Toolkit.Primitives;
 using static mdaTool.MainWindow;
 
 namespace mdaTool.pop

@@ -1,0 +1,40 @@
+using System.Windows;
+using mdaTool.pop;
+using mdaTool.Properties;
+
+namespace mdaTool
+{
+    /// <summary>
+    /// The start: log and culture first, then the licence gate, the password login and the main window.
+    /// Every exit calls Shutdown, so the program ends only there.
+    /// </summary>
+    public partial class App : Application
+    {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            LogSystem.Init();
+            CultureHelper.SetCulture(ConfigSetting.Default.CurrentLangue);
+            if (Settings.Default.License == string.Empty)
+            {
+                new licenseLogInDialog(ShowFirstWindow).Show();
+            }
+            else
+            {
+                ShowFirstWindow();
+            }
+        }
+
+        private void ShowFirstWindow()
+        {
+            if (Settings.Default.AccountPassword != string.Empty)
+            {
+                new LoginDialog().Show();
+                return;
+            }
+            Util.MainWindow = new MainWindow();
+            Util.MainWindow.InitNotifyIcon();
+            Util.MainWindow.Show();
+        }
+    }
+}

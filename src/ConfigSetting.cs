@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Configuration;
+using System.Reflection;
+using mdaTool.pop;
+
+namespace mdaTool
+{
+    /// <summary>
+    /// The program's configuration beside Properties.Settings: the agent environment and the
+    /// languages on offer (application-scoped) and the chosen language (user-scoped, written by
+    /// Save()).
+    /// </summary>
+    internal sealed partial class ConfigSetting : ApplicationSettingsBase
+    {
+        private static ConfigSetting defaultInstance = ((ConfigSetting)(ApplicationSettingsBase.Synchronized(new ConfigSetting())));
+
+        public static ConfigSetting Default
+        {
+            get
+            {
+                return defaultInstance;
+            }
+        }
+
+        /// <summary>
+        /// The program's assembly version.
+        /// </summary>
+        public static string Version
+        {
+            get
+            {
+                return Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            }
+        }
+
+        /// <summary>
+        /// "dms" is the production environment; any other value selects staging. The value is
+        /// also part of the MQTT topics.
+        /// </summary>
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("dms")]
+        public string DmsAgentEnvSetting
+        {
+            get
+            {
+                return ((string)(this["DmsAgentEnvSetting"]));
+            }
+        }
+
+        /// <summary>
+        /// The culture name of the chosen UI language; it matches one LangCultureName of
+        /// SupportLanages.
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValue("en")]
+        public string CurrentLangue
+        {
+            get
+            {
+                return ((string)(this["CurrentLangue"]));
+            }
+            set
+            {
+                this["CurrentLangue"] = value;
+            }
+        }
+
+        /// <summary>
+        /// The languages offered by the language dialog. Each needs a string table for its
+        /// culture; the neutral table is English.
+        /// </summary>
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("<?xml version=\"1.0\" encoding=\"utf-16\"?>\r\n<ArrayOfLanguages xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">\r\n  <Languages>\r\n    <DisplayName>English</DisplayName>\r\n    <LangCultureName>en</LangCultureName>\r\n  </Languages>\r\n</ArrayOfLanguages>")]
+        public List<Languages> SupportLanages
+        {
+            get
+            {
+                return ((List<Languages>)(this["SupportLanages"]));
+            }
+        }
+    }
+}
