@@ -1,39 +1,125 @@
 // Socket transport to devices: one request, one reply (TCP, UDP for WPS, PJLink, Wake-on-LAN).
 using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace mdaTool
 {
     public static class Communication
     {
-        public static Task<string> SendCommand(string ip, byte[] command, int port = 4660)
+        private const int Timeout = 3000;
+        private const int PJLinkPort = 4352;
+        // Replies are 8-bit text: one char per byte, so chars compare with the frame bytes.
+        private static readonly Encoding Latin1 = Encoding.Latin1;
+
+        public static async Task<string> SendCommand(string ip, byte[] command, int port = 4660)
         {
-            throw new NotImplementedException("issue 3");
+            return Latin1.GetString(await Send(ip, command, port));
         }
 
-        public static Task<string> SendCommand(string ip, string command, int port = 8000)
+        public static async Task<string> SendCommand(string ip, string command, int port = 8000)
         {
-            throw new NotImplementedException("issue 3");
+            return Latin1.GetString(await Send(ip, Latin1.GetBytes(command), port));
         }
 
-        public static Task<byte[]> Send(string ip, byte[] command, int port = 4660)
+        /// <summary>
+        /// The raw reply; an empty array when the device cannot be reached or does not answer in time.
+        /// </summary>
+        public static async Task<byte[]> Send(string ip, byte[] command, int port = 4660)
         {
-            throw new NotImplementedException("issue 3");
+            try
+            {
+                using (var cts = new CancellationTokenSource(Timeout))
+                {
+                    if (port == IPPort.UDP_WPS)
+                    {
+                        using (var udp = new UdpClient())
+                        {
+                            udp.Connect(ip, port);
+                            await udp.SendAsync(command, command.Length);
+                            return (await udp.ReceiveAsync(cts.Token)).Buffer;
+                        }
+                    }
+                    using (var tcp = new TcpClient())
+                    {
+                        await tcp.ConnectAsync(ip, port, cts.Token);
+                        NetworkStream stream = tcp.GetStream();
+                        await stream.WriteAsync(command, cts.Token);
+                        return await ReadReply(stream, cts.Token);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Util.Log($"[Communication] {ip}:{port} {ex.Message}");
+                return Array.Empty<byte>();
+            }
         }
 
-        public static Task<string> PJLinkSendCommand(string ip, byte[] command)
+        /// <summary>
+        /// Other-brand projectors: PJLink on TCP 4352. The device greets first ("PJLINK 0"), then
+        /// answers the one request.
+        /// </summary>
+        public static async Task<string> PJLinkSendCommand(string ip, byte[] command)
         {
-            throw new NotImplementedException("issue 3");
+            try
+            {
+                using (var cts = new CancellationTokenSource(Timeout))
+                using (var tcp = new TcpClient())
+                {
+                    await tcp.ConnectAsync(ip, PJLinkPort, cts.Token);
+                    NetworkStream stream = tcp.GetStream();
+                    await ReadReply(stream, cts.Token);
+                    await stream.WriteAsync(command, cts.Token);
+                    return Latin1.GetString(await ReadReply(stream, cts.Token));
+                }
+            }
+            catch (Exception ex)
+            {
+                Util.Log($"[Communication] PJLink {ip} {ex.Message}");
+                return "";
+            }
         }
 
+        /// <summary>
+        /// A command typed by the user: the text as typed, closed by the frame terminator CR.
+        /// </summary>
         public static Task<string> DirectSendCommand(string ip, string command, int port)
         {
-            throw new NotImplementedException("issue 3");
+            return SendCommand(ip, command + "\r", port);
         }
 
-        public static Task WakeOnLAN(string mac, string ip)
+        /// <summary>
+        /// Magic packet (6 x FF, then the MAC 16 times) as a UDP broadcast to the device's subnet.
+        /// </summary>
+        public static async Task WakeOnLAN(string mac, string ip)
         {
-            throw new NotImplementedException("issue 3");
+            try
+            {
+                byte[] macBytes = Convert.FromHexString(mac.Replace(":", "").Replace("-", ""));
+                byte[] packet = Enumerable.Repeat((byte)0xFF, 6).Concat(Enumerable.Repeat(macBytes, 16).SelectMany(b => b)).ToArray();
+                string broadcast = ip.Substring(0, ip.LastIndexOf('.')) + ".255";
+                using (var udp = new UdpClient())
+                {
+                    udp.EnableBroadcast = true;
+                    await udp.SendAsync(packet, packet.Length, new IPEndPoint(IPAddress.Parse(broadcast), 9));
+                }
+            }
+            catch (Exception ex)
+            {
+                Util.Log($"[Communication] WakeOnLAN {mac} {ex.Message}");
+            }
+        }
+
+        private static async Task<byte[]> ReadReply(NetworkStream stream, CancellationToken token)
+        {
+            byte[] buffer = new byte[4096];
+            int read = await stream.ReadAsync(buffer, token);
+            return buffer.Take(read).ToArray();
         }
     }
 }
