@@ -90,7 +90,7 @@ namespace mdaTool {
             DisplayCommandTable.Add("backlight", new KeyValuePair<string, bool>("Backlight", true));
             DisplayCommandTable.Add("power_shutdown", new KeyValuePair<string, bool>("power", true));
             DisplayCommandTable.Add("key_control", new KeyValuePair<string, bool>("Button Control", true));
-            DisplayCommandTable.Add("ir_remote_control", new KeyValuePair<string, bool>("Button&IR Control", true));
+            DisplayCommandTable.Add("ir_remote_control", new KeyValuePair<string, bool>("IR Control", true));
             DisplayCommandTable.Add("contrast", new KeyValuePair<string, bool>("Contrast", false));
             DisplayCommandTable.Add("brightness", new KeyValuePair<string, bool>("Brightness", false));
             DisplayCommandTable.Add("sharpness", new KeyValuePair<string, bool>("Sharpness", false));
@@ -288,7 +288,7 @@ namespace mdaTool {
             ledIndicator.Add("SR00SR", new LED("Scaler reset fail", "systemerror"));
             ledIndicator.Add("SG00SO", new LED("Lamp / lightsource life exhausted", "lamperror"));
             ledIndicator.Add("00SGSR", new LED("Lamp door is not closed", "lamperror"));
-            ledIndicator.Add("0000SR", new LED("Lamp 1 / lightsource error ", "lamperror"));
+            ledIndicator.Add("0000SR", new LED("Lamp 1 / lightsource error", "lamperror"));
             ledIndicator.Add("0000BO", new LED("Lamp 1 / lightsource is not lit up", "lamperror"));
             ledIndicator.Add("SRSR00", new LED("Fan 1 error", "fanerror"));
             ledIndicator.Add("SRBR00", new LED("Fan 2 error", "fanerror"));
@@ -1251,11 +1251,6 @@ namespace mdaTool {
                 temp = (equalm == -1) ? temp : temp.Substring(equalm + 1);
                 // A third '=' after the first two, or no '#' at all, means the reply has an
                 // unexpected shape, and the result is empty.
-                if (temp.Contains("=") || temp.IndexOf("#") == -1) {
-                    return string.Empty;
-                }
-
-                temp = temp.Substring(equalm + 1);
                 if (temp.Contains("=") || temp.IndexOf("#") == -1) {
                     return string.Empty;
                 }
