@@ -119,10 +119,7 @@ namespace mdaTool.actionbar
                 MovePosition(Border_CM_ChromaButtons, -3, 3);
                 MovePosition(ColorManagement_Separator_Lower, -3, 0);
 
-                // The start index is computed from Grid_Control_Single's row count but the rows
-                // are removed from Grid_Control_ColorManagement, so it depends on
-                // Grid_Control_Single having already lost its four rows above.
-                Grid_Control_ColorManagement.RowDefinitions.RemoveRange(Grid_Control_Single.RowDefinitions.Count - 3, 3);
+                Grid_Control_ColorManagement.RowDefinitions.RemoveRange(Grid_Control_ColorManagement.RowDefinitions.Count - 3, 3);
 
 
                 //其他功能的grid處理

@@ -239,9 +239,9 @@ namespace mdaTool.actionbar
         public ActionBarControl(List<MainWindow.DeviceInformation> deviceList)
         {
             InitializeComponent();
+            _deviceList = deviceList;
             // XAML bindings resolve against this control's own properties.
             this.DataContext = this;
-            _deviceList = deviceList;
 
             // The items are built from the same lists that the update methods check with Contains.
             foreach(string item in Util.LCDColorModeItems)
