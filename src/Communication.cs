@@ -61,17 +61,17 @@ namespace mdaTool
         }
 
         /// <summary>
-        /// Other-brand projectors: PJLink on TCP 4352. The device greets first ("PJLINK 0"), then
-        /// answers the one request.
+        /// Other-brand projectors: PJLink on TCP 4352, or the port the user gives a direct command.
+        /// The device greets first ("PJLINK 0"), then answers the one request.
         /// </summary>
-        public static async Task<string> PJLinkSendCommand(string ip, byte[] command)
+        public static async Task<string> PJLinkSendCommand(string ip, byte[] command, int port = PJLinkPort)
         {
             try
             {
                 using (var cts = new CancellationTokenSource(Timeout))
                 using (var tcp = new TcpClient())
                 {
-                    await tcp.ConnectAsync(ip, PJLinkPort, cts.Token);
+                    await tcp.ConnectAsync(ip, port, cts.Token);
                     NetworkStream stream = tcp.GetStream();
                     await ReadReply(stream, cts.Token);
                     await stream.WriteAsync(command, cts.Token);

@@ -362,9 +362,9 @@ namespace mdaTool {
         #endregion
 
         #region PJLINK COMMAND ARIA
-        public async Task<string> PJLinkRead(string command, string ip) {
+        public async Task<string> PJLinkRead(string command, string ip, int port = 4352) {
             byte[] write_buffer = Util.GetByteArray(command);
-            string ret = PJLinkParse(await Communication.PJLinkSendCommand(ip, write_buffer));
+            string ret = PJLinkParse(await Communication.PJLinkSendCommand(ip, write_buffer, port));
             CommandLog(ip, command, ret);
             // An empty parse result is turned into "Connect Error". Other texts, such as "ERR"
             // replies, are returned as they are.

@@ -19,18 +19,13 @@ namespace mdaTool.actionbar
         {
             // RestartDaemon is called before each batch of commands, as in the other handlers.
             Util.MainWindow.RestartDaemon();
+            // The button shows the pairing state the device reports (MainWindow sets it from the
+            // "Start Pairing" reading), so a click sends the other state to every device.
+            string pairing = Button_StartPairing.Content.ToString() == CultureHelper.Translate("Stop") ? "Start" : "Stop";
+            Button_StartPairing.Content = CultureHelper.Translate(pairing);
             foreach (var device in _deviceList)
             {
-                if (Button_StartPairing.Content.ToString() == CultureHelper.Translate("Stop"))
-                {
-                    Button_StartPairing.Content = CultureHelper.Translate("Start");
-                    await MdaCommand.Instance.AyncSend(device.Model, "Start Pairing", "Start", device.IP);
-                }
-                else
-                {
-                    Button_StartPairing.Content = CultureHelper.Translate("Stop");
-                    await MdaCommand.Instance.AyncSend(device.Model, "Start Pairing", "Stop", device.IP);
-                }
+                await MdaCommand.Instance.AyncSend(device.Model, "Start Pairing", pairing, device.IP);
             }
         }
 
@@ -460,7 +455,7 @@ namespace mdaTool.actionbar
                             if (Util.IsLCD(device.DeviceType))
                             {
                                 await Communication.Send(device.IP, Util.LCD_POWER_SET_OFF, 5040);
-                                Util.Log("[LCD_Radio_Power_On_Click] send " + BitConverter.ToString(Util.LCD_POWER_SET_OFF) + " to " + device.Name);
+                                Util.Log("[LCD_Radio_Power_Standby_Click] send " + BitConverter.ToString(Util.LCD_POWER_SET_OFF) + " to " + device.Name);
                             }
                             else if (Util.IsProjector(device.DeviceType))
                             {
@@ -592,7 +587,7 @@ namespace mdaTool.actionbar
                     Task.Run(async () =>
                     {
                         await Communication.Send(device.IP, Util.LCD_OSD_SET_UNLOCK, 5040);
-                        Util.Log("[LCD_Radio_OSD_Active_Click] send " + BitConverter.ToString(Util.LCD_OSD_SET_UNLOCK) + " to " + device.Name);
+                        Util.Log("[LCD_Radio_OSD_Off_Click] send " + BitConverter.ToString(Util.LCD_OSD_SET_UNLOCK) + " to " + device.Name);
                     });
                 }
             }
@@ -655,7 +650,7 @@ namespace mdaTool.actionbar
                         {
                             // Process.Start with a URL opens it in the system's default handler. A
                             // failure is logged, and the loop goes on to the next device.
-                            Process.Start(launchUrl);
+                            Process.Start(new ProcessStartInfo(launchUrl) { UseShellExecute = true });
                         }
                         catch (Exception ex)
                         {

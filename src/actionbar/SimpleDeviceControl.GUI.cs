@@ -652,7 +652,8 @@ namespace mdaTool.actionbar
             // that matches the selected device.
             TextBox textbox = SelectedDevice.Brand == "ZallaRo" ? TextBox_DirectCommandInput : TextBox_NonZallaRo_DirectCommandInput;
             string currentCommand = textbox.Text;
-            SendCommand(currentCommand);
+            int.TryParse(TextBox_Port.Text, out int port);
+            SendCommand(currentCommand, port);
         }
 
         private void Label_Control_DirectCommandResponse_MouseDown(object sender, MouseButtonEventArgs e)
@@ -703,7 +704,7 @@ namespace mdaTool.actionbar
                 // the edited function.
                 if (dialog.Tag.ToString() == "Send")
                 {
-                    SendCommand(clickedFunc.Command);
+                    SendCommand(clickedFunc.Command, clickedFunc.Port);
                 }
                 else if (dialog.Tag.ToString() == "Save")
                 {
@@ -781,9 +782,9 @@ namespace mdaTool.actionbar
         /// <summary>
         /// Sends one raw command to the single selected device. Projectors use TCP_CR, WPS devices
         /// use UDP_WPS, other ZallaRo devices use direct TCP_ASCII, and every non-ZallaRo device goes
-        /// through PJLinkRead.
+        /// through PJLinkRead on the given port.
         /// </summary>
-        private async void SendCommand(string command)
+        private async void SendCommand(string command, int port)
         {
             Util.MainWindow.RestartDaemon();
             TextBox textbox = SelectedDevice.Brand == "ZallaRo" ? TextBox_DirectCommandInput : TextBox_NonZallaRo_DirectCommandInput;
@@ -808,7 +809,7 @@ namespace mdaTool.actionbar
             }
             else
             {
-                response = await MdaCommand.Instance.PJLinkRead(command, SelectedDevice.IP);
+                response = await MdaCommand.Instance.PJLinkRead(command, SelectedDevice.IP, port);
             }
 
             //Load Response to GUI component
