@@ -612,8 +612,13 @@ namespace mdaTool.actionbar
 
             private void CountCalibrationNextTime()
             {
-                // Reset first so that an unknown Frequency leaves no next run.
+                // Reset first so that an unknown Frequency leaves no next run. Only calibration
+                // schedules carry calibration commands.
                 _colorCalibrationTime = DateTime.MaxValue;
+                if (Info.CalibrationMode == null)
+                {
+                    return;
+                }
                 DateTime startTime = new DateTime(Info.StartDate.Year, Info.StartDate.Month, Info.StartDate.Day,
                                                   Info.CalibrationTime.Hour, Info.CalibrationTime.Minute, 0);
                 TimeSpan ts = DateTime.Now.Subtract(startTime);
@@ -667,6 +672,10 @@ namespace mdaTool.actionbar
             private void CountPowerOnNextTime()
             {
                 _powerOnTime = DateTime.MaxValue;
+                if (!Info.IsPowerOnChecked)
+                {
+                    return;
+                }
                 DateTime startTime = new DateTime(Info.StartDate.Year, Info.StartDate.Month, Info.StartDate.Day,
                                                   Info.PowerOnTime.Hour, Info.PowerOnTime.Minute, 0);
                 TimeSpan ts = DateTime.Now.Subtract(startTime);
@@ -712,8 +721,7 @@ namespace mdaTool.actionbar
             private void CountPowerOffNextTime()
             {
                 _powerOffTime = DateTime.MaxValue;
-                // Standby is counted only when it is checked. Power-on and calibration times are
-                // always counted.
+                // Standby is counted only when it is checked, like power-on.
                 if (Info.IsPowerOffChecked)
                 {
                     DateTime startTime = new DateTime(Info.StartDate.Year, Info.StartDate.Month, Info.StartDate.Day,
