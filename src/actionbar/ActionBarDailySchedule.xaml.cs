@@ -217,6 +217,11 @@ namespace mdaTool.actionbar
         private async void ButtonEditSchedule_Click(object sender, RoutedEventArgs e)
         {
             DailyScheduleInfo info = (DailyScheduleInfo)((Button)sender).DataContext;
+            // An empty slot starts with no change of input, so the dialog has a source selected.
+            if (info.InputSource == "n/a")
+            {
+                info.InputSource = "NoChange";
+            }
             string[] otherPowerOns = ScheduleList.Where(item => item != info).Select(item => item.PowerOn).ToArray();
             pop.EditOnDeviceDailyScheduling edit = new pop.EditOnDeviceDailyScheduling(DeviceName,
                 DeviceTime ?? DateTime.Now.ToString("yyyy/MM/dd HH:mm"), DeviceModel, info, otherPowerOns) { Owner = Window.GetWindow(this) };
