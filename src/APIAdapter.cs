@@ -1,6 +1,7 @@
 // Reads cloud MQTT topics and builds the shadow documents the agent publishes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace mdaTool
@@ -15,33 +16,89 @@ namespace mdaTool
             public string Action { get; set; }
         }
 
+        private readonly string _topic;
+
+        private readonly List<MDATreeNode> _nodes;
+
         public APIAdapter()
         {
         }
 
         public APIAdapter(string topic, string payload, List<MDATreeNode> nodes)
         {
-            throw new NotImplementedException("issue 7");
+            _topic = topic;
+            _nodes = nodes;
         }
 
+        /// <summary>
+        /// "$aws/things/zallaro-{dms}-{uid}/shadow/{get|update}/{accepted}" gives the shadow's
+        /// operation; "zallaro/{dms}/companyid{cid}/device/{uid}/{operation}/{action}" a command.
+        /// </summary>
         public TopicInfomation getTopicInformation()
         {
-            throw new NotImplementedException("issue 7");
+            string[] parts = _topic.Split('/');
+            var info = new TopicInfomation();
+            if (parts[0] == "$aws")
+            {
+                info.DeviceUId = parts[2].Substring(("zallaro-" + ConfigSetting.Default.DmsAgentEnvSetting + "-").Length);
+                info.Operation = parts[4];
+                info.Action = parts.Length > 5 ? parts[5] : "";
+            }
+            else
+            {
+                info.DeviceUId = parts[parts.Length - 3];
+                info.Operation = parts[parts.Length - 2];
+                info.Action = parts[parts.Length - 1];
+            }
+            info.DeviceType = _nodes?.FirstOrDefault(node => node.UniqueId == info.DeviceUId)?.deviceType;
+            return info;
         }
 
+        /// <summary>
+        /// The last values read from the device, under the cloud's item names (the payload names of
+        /// MdaCommand's command tables); power and mute as "1"/"0".
+        /// </summary>
         public JObject ReportDeviceStatus(MDATreeNode node)
         {
-            throw new NotImplementedException("issue 7");
+            bool isProjector = Util.IsProjector(node.deviceType);
+            var reported = new JObject
+            {
+                { "power", node.powerStatus == "On" ? "1" : "0" },
+                { "volume", node.volume },
+                { "audio_mute", node.muteMode == "On" ? "1" : "0" },
+                { isProjector ? "input_source_projector" : "input_source", node.inputSource },
+                { "picture_mode", node.pictureMode },
+                { "brightness", node.brightness },
+                { "sys_fw_ver", node.DeviceVersion },
+                { "ip_addr", node.IPAddress }
+            };
+            if (isProjector)
+            {
+                reported.Add("light_usage", node.lightUsage);
+                reported.Add("light2_usage", node.light2Usage);
+                reported.Add("filter_usage", node.filterUsage);
+            }
+            else
+            {
+                reported.Add("device_runtime", node.DeviceRuntime);
+            }
+            return new JObject { { "state", new JObject { { "reported", reported } } } };
         }
 
+        /// <summary>
+        /// Control payload for clients up to version 205000000, which read a desired shadow state.
+        /// </summary>
         public JObject SetStatusRequest(string item, string value)
         {
-            throw new NotImplementedException("issue 7");
+            return new JObject { { "state", new JObject { { "desired", new JObject { { item, value } } } } } };
         }
 
+        /// <summary>
+        /// Ack of a desired flag: the flag is cleared in the shadow.
+        /// </summary>
         public JObject SetInstallationRequest(string key)
         {
-            throw new NotImplementedException("issue 7");
+            return new JObject { { "state", new JObject { { "desired", new JObject { { key, null } } } } } };
         }
     }
 }

@@ -48,6 +48,20 @@ namespace mdaTool
         }
 
         /// <summary>
+        /// The agent's cloud service: CloudCommunicater asks it for the REST address of the
+        /// environment (DmsAgentEnvSetting); WebServerService asks it for the country code.
+        /// </summary>
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://dms-agent.example")]
+        public string DmsAgentServerSetting
+        {
+            get
+            {
+                return ((string)(this["DmsAgentServerSetting"]));
+            }
+        }
+
+        /// <summary>
         /// The culture name of the chosen UI language; it matches one LangCultureName of
         /// SupportLanages.
         /// </summary>

@@ -159,7 +159,7 @@ namespace mdaTool
 
         // For Device Paring
         public string ClientAgentState { get; set; } = "Unset";
-        public string ClientAppVersion { get; set; }
+        public string ClientAppVersion { get; set; } = "0";
         public string[] Architecture { get; set; }
         public int Edla_flag { get; set; }
         public bool clientStatus { get; set; }

@@ -41,9 +41,25 @@ namespace mdaTool
             throw new NotImplementedException("issue 6");
         }
 
-        public static Task<string> GetCountryCode()
+        /// <summary>
+        /// The country of this PC as the agent's cloud service sees it ({"country_code"}); "" when
+        /// the service cannot be asked.
+        /// </summary>
+        public static async Task<string> GetCountryCode()
         {
-            throw new NotImplementedException("issue 7");
+            try
+            {
+                using (var client = new System.Net.Http.HttpClient())
+                {
+                    string reply = await client.GetStringAsync(ConfigSetting.Default.DmsAgentServerSetting + "/country-code");
+                    return Newtonsoft.Json.Linq.JObject.Parse(reply)[JsonConfig.COUNTRY_CODE].ToString();
+                }
+            }
+            catch (Exception e)
+            {
+                Util.Log("GetCountryCode failed : " + e.Message);
+                return "";
+            }
         }
 
         public static bool Compression(string source, string zipPath, string password, CompressionLevel level)

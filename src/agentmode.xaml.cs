@@ -616,6 +616,7 @@ namespace mdaTool
                                         JObject jObj = JObject.Parse(response3);
                                         node.Panel = jObj["message"]["panel"].ToString() == "" ? "WW" : jObj["message"]["panel"].ToString();
                                         node.DeviceVersion = jObj["message"]["sys_fw_ver"].ToString();
+                                        node.ClientAppVersion = jObj["message"]["version"].ToString();
                                         InfoUpdateToCloud(jObj, node);
                                     }
                                     else Util.Log("[Cloud]Projector Client not reply");
@@ -657,6 +658,7 @@ namespace mdaTool
                                         JObject jObj = JObject.Parse(response3);
                                         node.Panel = jObj["message"]["panel"].ToString() == "" ? "WW" : jObj["message"]["panel"].ToString();
                                         node.DeviceVersion = jObj["message"]["sys_fw_ver"].ToString();
+                                        node.ClientAppVersion = jObj["message"]["version"].ToString();
                                         InfoUpdateToCloud(jObj, node);
                                     }
                                     else Util.Log("[Cloud]Monitor Client not reply");
@@ -1853,7 +1855,7 @@ namespace mdaTool
                             await Application.Current.Dispatcher.Invoke(async () =>
                             {
                                     bool ret = await _lanCommunicater.ScheduleSetToMonitor(progress, targetNode);
-                                    status = ret ? 1 : 2;
+                                    status = ret ? 1 : 0;
                             });
                         }
                         else if (type == "3")
@@ -1867,7 +1869,7 @@ namespace mdaTool
                     }
                     catch(Exception e)
                     {
-                        status = 2;
+                        status = 0;
                         Util.Log($"[Cloud]ScheduleSet progress error {e.Message}");
                     }
                     string pID = progress["scheduling_progress_id"].ToString();
@@ -1902,7 +1904,7 @@ namespace mdaTool
                             await Application.Current.Dispatcher.Invoke(async () =>
                             {
                                 bool ret = await _lanCommunicater.ScheduleSetToMonitor(progress, targetNode);
-                                status = ret ? 1 : 2;
+                                status = ret ? 1 : 0;
                             });
 
                         }
@@ -2023,7 +2025,7 @@ namespace mdaTool
                         try
                         {
                             Util.Log($"[Cloud]DeleteAllItem - {item.IPAddress} {item.MacRJ45}");
-                            await ClientCommunicater.NotifyClientToAgent(item.IPAddress, "none", _companyID, _addedBy, item.DeviceName);
+                            await ClientCommunicater.NotifyClientToAgent(item.IPAddress, "none", _companyName, _addedBy, item.DeviceName);
                         }
                         catch
                         {
@@ -2511,7 +2513,7 @@ namespace mdaTool
                             if (isAppExisted)
                             {
                                 appProgress[app_progress_id]["percentage"] = 100;
-                                string topicChange = "zallaro/" + _dms + "/companyid" + _companyID + "/device/" + installationInfo["device_unique_id"].ToString() + "/appProgressUpdate";
+                                string topicChange = "zallaro/" + _dms + "/companyid" + _companyID + "/device/" + deviceUId + "/appProgressUpdate";
                                 _cloudCommunicater.MqttPublish(topicChange, JsonConvert.SerializeObject(appProgress));
                             }
                             else
@@ -2538,7 +2540,7 @@ namespace mdaTool
                                             if (percentage % 10 == 0)
                                             {
                                                 // report progress every 10%
-                                                string topicChange = "zallaro/" + _dms + "/companyid" + _companyID + "/device/" + installationInfo["device_unique_id"].ToString() + "/appProgressUpdate";
+                                                string topicChange = "zallaro/" + _dms + "/companyid" + _companyID + "/device/" + deviceUId + "/appProgressUpdate";
                                                 _cloudCommunicater.MqttPublish(topicChange, JsonConvert.SerializeObject(appProgress));
                                             }
                                         }
