@@ -56,7 +56,7 @@ namespace mdaTool
             JObject body = ToCloud(message, uniqueId);
             body[JsonConfig.SERIAL] = serialNumber;
             body[JsonConfig.CURRENT_DATETIME] = updated;
-            body.Add(new JProperty(JsonConfig.ARCHITECTURE, architecture));
+            body[JsonConfig.ARCHITECTURE] = architecture == null ? null : new JArray(architecture);
             body[JsonConfig.EDLA_FLAG] = edlaFlag;
             return body;
         }

@@ -229,7 +229,7 @@ namespace mdaTool
             NetworkChange.NetworkAddressChanged += async (s2, e2) =>
             {
                 await Task.Delay(5000);
-                if (!WebServerService.HasInternetConnected())
+                if (Util.AgentMode == this && Util.MainWindow.IsLocalAgent && !WebServerService.HasInternetConnected())
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -245,7 +245,7 @@ namespace mdaTool
                 {
                     case PowerModes.Resume:
                         Util.Log("System Resumed");
-                        if (Util.MainWindow.IsLocalAgent)
+                        if (Util.AgentMode == this && Util.MainWindow.IsLocalAgent)
                         {
                             Dialog d = new Dialog("Warning", CultureHelper.Translate("resumed_from_suspension")) { Topmost = true };
                             d.Show();
