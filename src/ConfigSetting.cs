@@ -78,5 +78,21 @@ namespace mdaTool
                 return ((List<Languages>)(this["SupportLanages"]));
             }
         }
+
+        /// <summary>
+        /// The e-mail alert settings (EmailAlert); null until the user first saves them.
+        /// </summary>
+        [UserScopedSetting()]
+        public EmailAlertSettings EmailAlert
+        {
+            get
+            {
+                return ((EmailAlertSettings)(this["EmailAlert"]));
+            }
+            set
+            {
+                this["EmailAlert"] = value;
+            }
+        }
     }
 }

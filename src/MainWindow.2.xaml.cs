@@ -289,7 +289,8 @@ namespace mdaTool
             {
                 settings.UpdateRestart = true;
                 settings.Save();
-                var strTargetAppPath = System.Windows.Application.ResourceAssembly.Location;
+                // The program's .exe; on .NET the assembly's Location is the .dll, which cannot start.
+                var strTargetAppPath = Environment.ProcessPath;
                 System.Diagnostics.Process.Start(strTargetAppPath);
             }
 

@@ -354,7 +354,9 @@ namespace mdaTool
                         elAhahaB.SetAttributeValue("sn", tag.serialNumber);
                         elAhahaB.SetAttributeValue("input", tag.inputSource);
                         elAhahaB.SetAttributeValue("light", tag.lightUsage);
-                        elAhahaB.SetAttributeValue("description", tag.description);
+                        // A scanned device has no description (null), and a null value would
+                        // drop the attribute that BuildNodes requires on the next start.
+                        elAhahaB.SetAttributeValue("description", tag.description ?? "");
 
                     }
                     else

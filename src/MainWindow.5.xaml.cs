@@ -371,8 +371,9 @@ namespace mdaTool
             IsEmptyRepository = isEmptyRepository;
 
             root.HeaderTemplate = GetHeaderStatusTemplate(root.Tag as MDATreeNode, isEmptyRepository);
-            // The first child of root is taken to be the All node. Its header is refreshed
-            // together with root's header.
+            // root is the All node. Its first child is Uncategorized, which always stays first
+            // (it can be neither dragged nor deleted) and is the only child while the
+            // repository is empty, so its header is refreshed together with root's header.
             var allNode = root.Items.GetItemAt(0) as TreeViewItem;
             allNode.HeaderTemplate = GetHeaderStatusTemplate(allNode.Tag as MDATreeNode, isEmptyRepository);
         }

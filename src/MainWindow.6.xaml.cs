@@ -297,6 +297,8 @@ namespace mdaTool
             // The bindings on DeviceList and TreeCollapseOrExpand are resolved against this
             // window.
             this.DataContext = this;
+            Closing += MainWindow_Closing;
+            Closed += MainWindow_Closed;
             dialog = new NotifyPasswordWindow(this) {
                 Topmost = true
             };
@@ -460,9 +462,19 @@ namespace mdaTool
             Grid.SetRow(treePanel, 1);
             Grid.SetColumn(treePanel, 0);
 
-            treeView = new TreeView();
+            treeView = new TreeView { AllowDrop = true };
             treeView.PreviewMouseRightButtonDown += treeView_PreviewMouseRightButtonDown;
+            treeView.MouseRightButtonDown += TreeView_MouseRightButtonDown;
             treeView.SelectedItemChanged += treeView_Select;
+            treeView.PreviewMouseDown += TreeView_PreviewMouseDown;
+            treeView.MouseDown += treeView_MouseDown;
+            treeView.MouseMove += treeView_MouseMove;
+            treeView.MouseLeftButtonUp += treeView_MouseLeftButtonUp;
+            treeView.DragOver += treeView_DragOver;
+            treeView.DragLeave += treeView_DragLeave;
+            treeView.Drop += treeView_Drop;
+            treeView.GiveFeedback += TreeView_GiveFeedback;
+            treeView.RequestBringIntoView += treeView_RequestBringIntoView;
 
             ContextMenu treeMenu = new ContextMenu();
             treeMenu.Closed += ContextMenu_Closed;
@@ -498,9 +510,11 @@ namespace mdaTool
 
             treeViewSplitter = new GridSplitter { Width = 5, HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Stretch };
             treeViewSplitter.DragDelta += treeViewSplitter_DragDelta;
-            treePanel.Children.Add(treeViewSplitter);
+            // A splitter resizes the columns of its own Grid, so it sits in the window's grid.
+            Grid.SetRow(treeViewSplitter, 1);
 
             layoutRoot.Children.Add(treePanel);
+            layoutRoot.Children.Add(treeViewSplitter);
 
             // Device table
             Grid dataPanel = new Grid();
@@ -523,8 +537,13 @@ namespace mdaTool
             Grid.SetRow(dataHeader, 0);
             dataPanel.Children.Add(dataHeader);
 
-            dataGrid = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false };
+            dataGrid = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false, Tag = "None" };
             dataGrid.SetBinding(ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding("DeviceList"));
+            // A row's selection and its device's IsSelected follow each other; check boxes and
+            // select-all work through that flag.
+            Style rowStyle = new Style(typeof(DataGridRow));
+            rowStyle.Setters.Add(new Setter(DataGridRow.IsSelectedProperty, new System.Windows.Data.Binding("IsSelected") { Mode = System.Windows.Data.BindingMode.TwoWay }));
+            dataGrid.RowStyle = rowStyle;
             dataGrid.SelectionChanged += dataGrid_SelectionChanged;
 
             ContextMenu columnMenu = new ContextMenu();
@@ -535,25 +554,34 @@ namespace mdaTool
 
             DataGridClickAll = new CheckBox();
             DataGridClickAll.Click += DataGridClickAll_Click;
-            dataGrid.Columns.Add(new DataGridCheckBoxColumn { Header = DataGridClickAll, Binding = new System.Windows.Data.Binding("IsSelected") });
+            // A click on a row's check box toggles that row's selection (CheckBox_PreviewMouseLeftButtonDown).
+            Style checkBoxStyle = new Style(typeof(CheckBox));
+            checkBoxStyle.Setters.Add(new EventSetter(UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(CheckBox_PreviewMouseLeftButtonDown)));
+            dataGrid.Columns.Add(new DataGridCheckBoxColumn { Header = DataGridClickAll, Binding = new System.Windows.Data.Binding("IsChecked"), IsReadOnly = true, ElementStyle = checkBoxStyle });
 
             ColumnName = CreateTextColumn("Name", "Name");
             ColumnDescription = CreateTextColumn("Description", "Description");
             ColumnGroup = CreateTextColumn("Group", "Group");
-            ColumnType = CreateTextColumn("Type", "Type");
+            ColumnType = CreateTextColumn("Type", "DeviceType");
             ColumnBrand = CreateTextColumn("Brand", "Brand");
-            ColumnModel = CreateTextColumn("Model", "Model");
+            ColumnModel = CreateTextColumn("Model", "PresentModel");
             ColumnDeviceID = CreateTextColumn("Device ID", "DeviceID");
             ColumnPower = CreateTextColumn("Power", "Power");
-            ColumnSource = CreateTextColumn("Source", "Source");
+            ColumnSource = CreateTextColumn("Source", "Input");
             ColumnStatus = CreateTextColumn("Status", "Status");
-            ColumnError = new DataGridTemplateColumn { Header = "Error" };
-            ColumnIPAddress = CreateTextColumn("IP Address", "IPAddress");
+            // The error column shows the icon of the error's category, with the text as tooltip.
+            FrameworkElementFactory errorImage = new FrameworkElementFactory(typeof(Image));
+            errorImage.SetValue(Image.HeightProperty, 16.0);
+            errorImage.SetBinding(Image.SourceProperty, new System.Windows.Data.Binding("Error") { Converter = new CustomImageErrorWarningConverter() });
+            errorImage.SetBinding(FrameworkElement.ToolTipProperty, new System.Windows.Data.Binding("Error"));
+            ColumnError = new DataGridTemplateColumn { Header = "Error", Width = 100, CellTemplate = new DataTemplate { VisualTree = errorImage } };
+            ColumnIPAddress = CreateTextColumn("IP Address", "IP");
             ColumnDeviceRuntime = CreateTextColumn("Device Runtime", "DeviceRuntime");
-            ColumnLightUsed = CreateTextColumn("Light Used", "LightUsed");
-            ColumnLight2Used = CreateTextColumn("Light 2 Used", "Light2Used");
+            ColumnLightUsed = CreateTextColumn("Light Used", "Light");
+            ColumnLight2Used = CreateTextColumn("Light 2 Used", "Light2");
             ColumnLastCalibration = CreateTextColumn("Last Calibration", "LastCalibration");
-            ColumnLast = CreateTextColumn("Last", "Last");
+            // The last column only fills the width left over (SetColumnLastWidth).
+            ColumnLast = new DataGridTextColumn { IsReadOnly = true };
             dataGrid.Columns.Add(ColumnName);
             dataGrid.Columns.Add(ColumnDescription);
             dataGrid.Columns.Add(ColumnGroup);
@@ -615,6 +643,7 @@ namespace mdaTool
             ActionBarControl.Items.Add(TabTxUpdate);
 
             actionPanel.Children.Add(ActionBarControl);
+            actionPanel.MouseLeftButtonDown += Panel_MouseLeftButtonDown;
 
             BorderRefresh = new Border();
             actionPanel.Children.Add(BorderRefresh);
@@ -622,9 +651,11 @@ namespace mdaTool
             actionSplitter = new GridSplitter { Width = 5, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Stretch };
             actionSplitter.DragCompleted += actionSplitter_DragCompleted;
             actionSplitter.DragDelta += actionSplitter_DragDelta;
-            actionPanel.Children.Add(actionSplitter);
+            Grid.SetRow(actionSplitter, 1);
+            Grid.SetColumn(actionSplitter, 2);
 
             layoutRoot.Children.Add(actionPanel);
+            layoutRoot.Children.Add(actionSplitter);
 
             Content = layoutRoot;
         }
@@ -635,7 +666,10 @@ namespace mdaTool
             {
                 Header = header,
                 Binding = new System.Windows.Data.Binding(path),
-                IsReadOnly = true
+                IsReadOnly = true,
+                // A pixel width, so the width SaveDatagridSettings stores is the one LoadSettings
+                // gives back.
+                Width = 100
             };
         }
 
@@ -672,6 +706,28 @@ namespace mdaTool
             contextMenu.Items.Add(item);
             NotifyIconMda.ContextMenuStrip = contextMenu;
             item.Click += new EventHandler(NotifyIconMenuItem_Close_Click);
+        }
+
+        /// <summary>
+        /// The title-bar X hides the window to the tray. The program ends only through Shutdown
+        /// (tray Exit, Logout), which closes the window whatever this handler says.
+        /// </summary>
+        private void MainWindow_Closing(object sender, CancelEventArgs e)
+        {
+            Visibility = Visibility.Hidden;
+            e.Cancel = true;
+        }
+
+        /// <summary>
+        /// Runs when the program ends: the tree and the grid layout are saved for the next start,
+        /// and the tray icon goes with the program.
+        /// </summary>
+        private void MainWindow_Closed(object sender, EventArgs e)
+        {
+            saveTreeNodes();
+            SaveDatagridSettings();
+            SaveWpsTxDatagridSettings();
+            NotifyIconMda?.Dispose();
         }
 
         private void NotifyIconMenuItem_Close_Click(object sender, EventArgs e)

@@ -16,7 +16,7 @@ namespace mdaTool.pop
             DataContext = this;
             if (Properties.Settings.Default.AccountPassword != string.Empty)
             {
-                _currentPassword = Util.DecodeSaltedHash(Properties.Settings.Default.AccountPassword, "BenQDMSLocalPassword");
+                _currentPassword = Util.DecodeSaltedHash(Properties.Settings.Default.AccountPassword, LoginDialog.PasswordSalt);
                 PasswordBoxCurrent.IsEnabled = true;
                 ButtonRemovePassword.IsEnabled = true;
             }
@@ -56,7 +56,7 @@ namespace mdaTool.pop
         {
             if (PasswordBoxCurrent.Password == _currentPassword)
             {
-                Properties.Settings.Default.AccountPassword = Util.EncodeSaltedHash(PasswordBoxNew.Password, "BenQDMSLocalPassword");
+                Properties.Settings.Default.AccountPassword = Util.EncodeSaltedHash(PasswordBoxNew.Password, LoginDialog.PasswordSalt);
                 Properties.Settings.Default.Save();
                 Close();
             }

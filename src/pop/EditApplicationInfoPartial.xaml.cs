@@ -32,7 +32,7 @@ namespace mdaTool.pop
 
         public string InstalledCount
         {
-            get { return $"{CultureHelper.Translate("Installed_devices")}: {_installedDevices.Count} ({CultureHelper.Translate("out of")} {_total})"; }
+            get { return $"{CultureHelper.Translate("Installed_devices")}: {_installedDevices.Count} ({CultureHelper.Translate("out_of")} {_total})"; }
         }
 
         public string InstalledDeviceList

@@ -23,6 +23,12 @@ namespace mdaTool.pop
             this.DataContext = this;
 
             this.ErrorList = new ObservableCollection<ErrorInfo>();
+            // The title-bar X hides the window too, so the next ShowDialog can open it again.
+            this.Closing += (sender, e) =>
+            {
+                e.Cancel = true;
+                this.Hide();
+            };
         }
 
         /// <summary>

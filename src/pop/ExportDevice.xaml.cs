@@ -24,6 +24,11 @@ namespace mdaTool.pop
         private string deviceType;
 
         /// <summary>
+        /// The password of the .edf archive; SelectAdd's import opens it with this one.
+        /// </summary>
+        internal const string ArchivePassword = "ZIP_PASSWORD_PLACEHOLDER";
+
+        /// <summary>
         /// Row model for the device grid. Only the bound properties raise change notifications; the
         /// plain auto-properties are read only at export time.
         /// </summary>
@@ -341,17 +346,9 @@ namespace mdaTool.pop
 
                         string zipPath = saveFileDialog.FileName;
 
-                        // ZipFile(path) opens an existing archive and adds to it. Deleting the
-                        // file first makes each export a fresh archive.
-                        if (File.Exists(zipPath))
-                            File.Delete(zipPath);
-                        using (ZipFile zip = new ZipFile(zipPath))
-                        {
-                            zip.Password = "ZIP_PASSWORD_PLACEHOLDER";
-                            // The empty directory path puts the XML at the archive root.
-                            zip.AddFile(Util.DevicesXmlPath, "");
-                            zip.Save();
-                        }
+                        // A fresh archive with the XML at its root; the import opens it with the
+                        // same password.
+                        WebServerService.Compression(Util.DevicesXmlPath, zipPath, ArchivePassword, Ionic.Zlib.CompressionLevel.Default);
 
                         if (File.Exists(Util.DevicesXmlPath))
                             File.Delete(Util.DevicesXmlPath);

@@ -8,6 +8,12 @@ namespace mdaTool.pop
     /// </summary>
     public partial class LoginDialog : Window
     {
+        /// <summary>
+        /// The salt of the stored account password and licence marker; every encode and decode of
+        /// them uses this one value.
+        /// </summary>
+        internal const string PasswordSalt = "YOUR_PASSWORD_SALT";
+
         public LoginDialog()
         {
             this.InitializeComponent();
@@ -32,7 +38,7 @@ namespace mdaTool.pop
         private void ButtonLogin_Click(object sender, RoutedEventArgs e)
         {
             Settings settings = Settings.Default;
-            if (this.PasswordBoxLogin.Password == Util.DecodeSaltedHash(settings.AccountPassword, "YOUR_PASSWORD_SALT"))
+            if (this.PasswordBoxLogin.Password == Util.DecodeSaltedHash(settings.AccountPassword, PasswordSalt))
             {
                 Util.MainWindow = new MainWindow();
                 Util.MainWindow.InitNotifyIcon();

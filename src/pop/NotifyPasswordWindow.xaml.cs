@@ -14,6 +14,13 @@ namespace mdaTool.pop
         {
             this.InitializeComponent();
             this.main = w;
+            // The one prompt is shown again on every tray double-click, so the title-bar X hides it
+            // like Cancel does.
+            this.Closing += (sender, e) =>
+            {
+                e.Cancel = true;
+                ButtonCancel_Click(sender, null);
+            };
         }
 
         private void PasswordBoxLogin_PasswordChanged(object sender, RoutedEventArgs e)
@@ -36,7 +43,7 @@ namespace mdaTool.pop
         private void ButtonLogin_Click(object sender, RoutedEventArgs e)
         {
             Settings settings = Settings.Default;
-            if (PasswordBoxLogin.Password == Util.DecodeSaltedHash(settings.AccountPassword, "YOUR_PASSWORD_SALT"))
+            if (PasswordBoxLogin.Password == Util.DecodeSaltedHash(settings.AccountPassword, LoginDialog.PasswordSalt))
             {
                 this.main.ShowMainWindow();
                 this.PasswordBoxLogin.Password = "";

@@ -71,10 +71,10 @@ namespace mdaTool.pop
             if (_func.Command != "" || (!_func.IsZallaRo && _func.Port != 4352))
             {
                 Dialog d = new Dialog(CultureHelper.Translate("Title_Data_lost"),
-                    $"{CultureHelper.Translate("Data_lost_Text1")} \"{_func.Name}\" {CultureHelper.Translate("Data_lost_Text1")}" +
+                    $"{CultureHelper.Translate("Data_lost_Text1")} \"{_func.Name}\" {CultureHelper.Translate("Data_lost_Text2")}" +
                     $"\n" +
                     $"\n" +
-                    $"{CultureHelper.Translate("Data_lost_Text1")}",
+                    $"{CultureHelper.Translate("Data_lost_Text3")}",
                     CultureHelper.Translate("BtnYes"),
                     CultureHelper.Translate("BtnCancel"),
                     false);

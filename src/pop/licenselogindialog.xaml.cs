@@ -78,7 +78,7 @@ namespace mdaTool.pop
                     bool loginSuccess = await this.WebLogin();
                     if (loginSuccess)
                     {
-                        Settings.Default.License = Util.EncodeSaltedHash("123456789", "YOUR_PASSWORD_SALT");
+                        Settings.Default.License = Util.EncodeSaltedHash("123456789", LoginDialog.PasswordSalt);
                         Settings.Default.Save();
 
                         action?.Invoke();
@@ -125,8 +125,8 @@ namespace mdaTool.pop
 
             try
             {
-                //  電腦終預設的瀏覽器打開Url
-                Process.Start(url);
+                //  電腦終預設的瀏覽器打開Url (on .NET only the shell opens a URL)
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
                 if (this.listener == null)
                 {
                     this.listener = new HttpListener();
@@ -214,7 +214,7 @@ namespace mdaTool.pop
                     ? this._iAMStageCreateAccountUrl
                     : this._iAMProductionCreateAccountUrl;
 
-            Process.Start(new ProcessStartInfo(url));
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
     }
 }

@@ -1,4 +1,3 @@
-using Ionic.Zip;
 using Microsoft.Win32;
 using System;
 using System.IO;
@@ -50,21 +49,8 @@ namespace mdaTool.pop
                 {
                     try
                     {
-                        // Every entry's path is checked before it is extracted. The first entry
-                        // that falls outside the folder aborts the import, but entries before it
-                        // are already written.
-                        using (ZipFile zip = ZipFile.Read(dialog.FileName))
-                        {
-                            zip.Password = "<EXPORT_ARCHIVE_PASSWORD>";
-                            foreach (ZipEntry file in zip)
-                            {
-                                if (!IsInsideFolder(Util.MdaFolderPath, file.FileName))
-                                {
-                                    throw new InvalidDataException("Invalid entry in archive: " + file.FileName);
-                                }
-                                file.Extract(Util.MdaFolderPath, ExtractExistingFileAction.OverwriteSilently);
-                            }
-                        }
+                        // The archive is opened with the password the export wrote it with.
+                        WebServerService.Decompression(dialog.FileName, Util.MdaFolderPath, ExportDevice.ArchivePassword, "");
 
                         // The device list is loaded into memory and the extracted file is then
                         // deleted, so the imported devices.xml does not stay in the folder.
@@ -123,23 +109,6 @@ namespace mdaTool.pop
         private void ButtonCancel_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
-        }
-
-        /// <summary>
-        /// Returns true only when the entry resolves under baseFolder. With root "C:\mda\", the
-        /// entry "..\x" resolves to "C:\x" and is rejected. The trailing separator stops
-        /// "C:\mda2\..." from matching "C:\mda" by prefix. An empty baseFolder means the current
-        /// directory.
-        /// </summary>
-        private static bool IsInsideFolder(string baseFolder, string entryName)
-        {
-            string root = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder);
-            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
-            {
-                root += Path.DirectorySeparatorChar;
-            }
-            string target = Path.GetFullPath(Path.Combine(root, entryName));
-            return target.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
