@@ -34,6 +34,34 @@ namespace mdaTool
         }
 
         /// <summary>
+        /// The version service of About: it answers {"version", "download_path"} for the newest
+        /// installer. The code names no address; the default is a placeholder.
+        /// </summary>
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://ota-api.example/mdatool/version")]
+        public string SoftwareVersionUrl
+        {
+            get
+            {
+                return ((string)(this["SoftwareVersionUrl"]));
+            }
+        }
+
+        /// <summary>
+        /// The model JSON set of Update Command Table: a zip of the json, json+ and json++ folders.
+        /// The code names no address; the default is a placeholder.
+        /// </summary>
+        [ApplicationScopedSetting()]
+        [DefaultSettingValue("https://ota-api.example/mdatool/mda_json.zip")]
+        public string JsonUpdateUrl
+        {
+            get
+            {
+                return ((string)(this["JsonUpdateUrl"]));
+            }
+        }
+
+        /// <summary>
         /// "dms" is the production environment; any other value selects staging. The value is
         /// also part of the MQTT topics.
         /// </summary>

@@ -814,7 +814,7 @@ namespace mdaTool
                             // Packet count is the file length divided by the packet size, rounded
                             // up. An empty file gives 0 packets, so the loop is skipped and
                             // transfer-complete is sent straight away.
-                            PackageCount = GetFilePackageCount(strPath + fileName, 61431);
+                            PackageCount = GetFilePackageCount(strPath + fileName, 61430);
                             // Progress runs from 0 to PackageCount and goes up by one for each
                             // acknowledged packet.
                             Projector.ProgressMaxValue = PackageCount;

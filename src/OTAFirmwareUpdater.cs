@@ -310,6 +310,11 @@ namespace mdaTool
                         projectorsDictionary.FilePathDLP = dlpFilePath;
                     }));
                 }
+                else if (isUpdateDLP)
+                {
+                    // Downloaded before: the image on disk is sent.
+                    projectorsDictionary.FilePathDLP = dlpFilePath;
+                }
 
                 if (!File.Exists(lanFilePath) && isUpdateLAN)
                 {
@@ -319,6 +324,11 @@ namespace mdaTool
                         await DownloadFromUrl(_lanInfo[key]["ota_file_path"].ToString(), lanFilePath);
                         projectorsDictionary.FilePathLAN = lanFilePath;
                     }));
+                }
+                else if (isUpdateLAN)
+                {
+                    // Downloaded before: the image on disk is sent.
+                    projectorsDictionary.FilePathLAN = lanFilePath;
                 }
 
                 await Task.WhenAll(downloadTask);

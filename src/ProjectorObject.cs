@@ -84,7 +84,11 @@ namespace mdaTool
       set
       {
         _progressValue = value;
-        ProgressPercentValue = String.Format("{0}%", Convert.ToInt32((Convert.ToDouble(_progressValue) * 100) / Convert.ToDouble(_progressMaxValue)));
+        // A zero maximum (an empty image has no packets) leaves the percentage as it is.
+        if (_progressMaxValue != 0)
+        {
+          ProgressPercentValue = String.Format("{0}%", Convert.ToInt32((Convert.ToDouble(_progressValue) * 100) / Convert.ToDouble(_progressMaxValue)));
+        }
         OnPropertyChanged("ProgressValue");
       }
     }

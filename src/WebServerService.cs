@@ -11,34 +11,198 @@ namespace mdaTool
 {
     public static class WebServerService
     {
+        /// <summary>
+        /// True while any network adapter other than loopback and tunnels is up. It sends nothing,
+        /// so the 30-second device poll that asks it costs no traffic.
+        /// </summary>
         public static bool HasInternetConnected()
         {
-            throw new NotImplementedException("issue 6");
+            return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
         }
 
         public static HttpWebRequest CreateHttpWebRequest(string url, Dictionary<string, string> headers, string contentType, string accept, string method, int timeout, bool keepAlive)
         {
-            throw new NotImplementedException("issue 6");
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = method;
+            request.ContentType = contentType;
+            request.Accept = accept;
+            request.Timeout = timeout;
+            request.KeepAlive = keepAlive;
+            if (headers != null)
+            {
+                foreach (KeyValuePair<string, string> header in headers)
+                {
+                    request.Headers[header.Key] = header.Value;
+                }
+            }
+            return request;
         }
 
-        public static Task<string> Query(HttpWebRequest request, string body)
+        /// <summary>
+        /// Sends the body (none when empty) and returns the reply text, or "" when the request
+        /// fails.
+        /// </summary>
+        public static async Task<string> Query(HttpWebRequest request, string body)
         {
-            throw new NotImplementedException("issue 6");
+            try
+            {
+                if (!string.IsNullOrEmpty(body))
+                {
+                    byte[] data = System.Text.Encoding.UTF8.GetBytes(body);
+                    using (System.IO.Stream stream = await request.GetRequestStreamAsync())
+                    {
+                        await stream.WriteAsync(data, 0, data.Length);
+                    }
+                }
+                using (WebResponse response = await request.GetResponseAsync())
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
+                {
+                    return await reader.ReadToEndAsync();
+                }
+            }
+            catch (Exception ex)
+            {
+                Util.Log($"[WebServerService] Query {request.RequestUri} failed: {ex.Message}");
+                return "";
+            }
         }
 
-        public static Task JsonFileUpdate(List<CancellationTokenSource> tokenSourceList, bool silent)
+        /// <summary>
+        /// Downloads the model JSON set (a zip laid out as Util.ExtractJSONZip writes it: the
+        /// folders json, json+ and json++), writes the files that differ into the same folders
+        /// under Util.MdaFolderPath and reloads the tables when any did. Unless silent, a dialog
+        /// tells whether the definitions changed. Cancelling a token of the list ends it quietly.
+        /// </summary>
+        public static async Task JsonFileUpdate(List<CancellationTokenSource> tokenSourceList, bool silent)
         {
-            throw new NotImplementedException("issue 6");
+            CancellationTokenSource cts = new CancellationTokenSource();
+            tokenSourceList.Add(cts);
+            string resultKey;
+            try
+            {
+                byte[] archive;
+                using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient())
+                {
+                    archive = await client.GetByteArrayAsync(ConfigSetting.Default.JsonUpdateUrl, cts.Token);
+                }
+                if (SaveJsonSet(archive))
+                {
+                    MdaCommand.Instance.LoadJson();
+                    resultKey = "Device_definition_data_in_the_system_has_been_updated";
+                }
+                else
+                {
+                    resultKey = "Current_definition_is_already_the_most_updated";
+                }
+            }
+            catch (Exception ex)
+            {
+                Util.Log($"[WebServerService] JsonFileUpdate failed: {ex.Message}");
+                resultKey = cts.IsCancellationRequested ? null : "No_Internet_Connection";
+            }
+            tokenSourceList.Remove(cts);
+            if (!silent && resultKey != null)
+            {
+                ShowJsonUpdateResult(resultKey);
+            }
         }
 
+        private static readonly string[] jsonFolders = { "json", "json+", "json++" };
+
+        /// <summary>
+        /// Only plain files directly inside one of the json folders are taken. True when any file
+        /// was new or different.
+        /// </summary>
+        private static bool SaveJsonSet(byte[] archive)
+        {
+            bool changed = false;
+            using (System.IO.Compression.ZipArchive zip = new System.IO.Compression.ZipArchive(new System.IO.MemoryStream(archive)))
+            {
+                foreach (System.IO.Compression.ZipArchiveEntry entry in zip.Entries)
+                {
+                    string[] parts = entry.FullName.Split('/');
+                    if (parts.Length != 2 || !jsonFolders.Contains(parts[0]) || parts[1] == "" || parts[1] == "." || parts[1] == ".."
+                        || parts[1].IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
+                    {
+                        continue;
+                    }
+                    byte[] content;
+                    using (System.IO.Stream stream = entry.Open())
+                    using (System.IO.MemoryStream memory = new System.IO.MemoryStream())
+                    {
+                        stream.CopyTo(memory);
+                        content = memory.ToArray();
+                    }
+                    string folder = Util.MdaFolderPath + parts[0] + @"\";
+                    string target = folder + parts[1];
+                    if (!System.IO.File.Exists(target) || !System.IO.File.ReadAllBytes(target).SequenceEqual(content))
+                    {
+                        System.IO.Directory.CreateDirectory(folder);
+                        System.IO.File.WriteAllBytes(target, content);
+                        changed = true;
+                    }
+                }
+            }
+            return changed;
+        }
+
+        private static void ShowJsonUpdateResult(string resultKey)
+        {
+            if (resultKey == "No_Internet_Connection")
+            {
+                new Dialog(CultureHelper.Translate(resultKey), CultureHelper.Translate("Please_check_your_network_condition_and_try_again") + ".").Show();
+            }
+            else
+            {
+                new Dialog("Update Command Table", CultureHelper.Translate(resultKey)).Show();
+            }
+        }
+
+        private static CancellationTokenSource checkVersionCts;
+
+        /// <summary>
+        /// Asks the version service once in the background; a newer version makes the page offer
+        /// the update with its installer link.
+        /// </summary>
         public static void StartCheckVersion(AboutPage aboutPage)
         {
-            throw new NotImplementedException("issue 6");
+            StopCheckVersion();
+            CancellationTokenSource cts = checkVersionCts = new CancellationTokenSource();
+            Task.Run(async () =>
+            {
+                Newtonsoft.Json.Linq.JObject newer = await CheckVersion();
+                if (newer != null && !cts.IsCancellationRequested)
+                {
+                    aboutPage.LastedVersion = newer["version"].ToString();
+                    aboutPage.UpdatedLink = newer["download_path"].ToString();
+                    aboutPage.CanUpdate = true;
+                }
+            });
         }
 
         public static void StopCheckVersion()
         {
-            throw new NotImplementedException("issue 6");
+            checkVersionCts?.Cancel();
+            checkVersionCts = null;
+        }
+
+        /// <summary>
+        /// The reply of the version service, {"version": "x.y.z.w", "download_path": installer
+        /// URL}, when its version is above this program's; otherwise null.
+        /// </summary>
+        internal static async Task<Newtonsoft.Json.Linq.JObject> CheckVersion()
+        {
+            try
+            {
+                HttpWebRequest request = CreateHttpWebRequest(ConfigSetting.Default.SoftwareVersionUrl, null, "application/json", "application/json", "GET", 5000, false);
+                Newtonsoft.Json.Linq.JObject reply = Newtonsoft.Json.Linq.JObject.Parse(await Query(request, ""));
+                return Version.Parse(reply["version"].ToString()) > Version.Parse(ConfigSetting.Version) ? reply : null;
+            }
+            catch (Exception ex)
+            {
+                Util.Log($"[WebServerService] CheckVersion failed: {ex.Message}");
+                return null;
+            }
         }
 
         public static Task<string> GetCountryCode()

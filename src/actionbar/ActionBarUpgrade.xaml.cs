@@ -648,7 +648,7 @@ namespace mdaTool.actionbar
             // sent to every selected device.
             if (data.ApplicationName.EndsWith(" *"))
             {
-                var devices = _infos.Where(info => info.Value.Any(app => (app.ApplicationName + app.PackageName) == (data.ApplicationName + data.PackageName)))
+                var devices = _infos.Where(info => info.Value.Any(app => (app.PackageName + app.Version) == (data.PackageName + data.Version)))
                     .Select(app => app.Key).ToList();
                 var dlg = new UninstallPartial(appInfo, devices, _selectedDevices.Count);
                 dlg.ShowDialog();
@@ -1255,6 +1255,7 @@ namespace mdaTool.actionbar
                     if (device.RxNameList.Contains(name))
                         return;
                     device.RxNameList = device.RxNameList + ", " + name;
+                    device.RxIPs[name] = ip;
                     ++device.SameFWRxCount;
                     if (device.OtaVersion == "[Status unknown]")
                     {
@@ -1276,6 +1277,7 @@ namespace mdaTool.actionbar
             var newRxDevice = new WPSDeviceInfo()
             {
                 RxNameList = name,
+                RxIPs = { { name, ip } },
                 OtaVersion = fwVersion,
                 SameFWRxCount = 1,
                 CurrentVersion = currentVersion,
@@ -1315,14 +1317,12 @@ namespace mdaTool.actionbar
             {
                 // send Rx firmware update command to MDE
                 bool allRxCanUpdate = true;
-                // RxNameList is joined with ", ". Splitting on ',' and trimming recovers each
-                // name, and only the part before the first '-' is sent as the command target.
-                foreach (var rx in _wpsDeviceList[0].RxNameList.Split(','))
+                // Each receiver of the group gets the command at its IP.
+                foreach (var rx in _wpsDeviceList[0].RxIPs)
                 {
-                    var rxName = rx.Split('-')[0].Trim();
-                    Util.Log("Send Rx fw update command to " + rxName);
-                    var result = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_WPS_RXOTAUPDATE_CMD, rxName);
-                    Util.WriteStatusLog(result, "Rx FW Update", rx);
+                    Util.Log("Send Rx fw update command to " + rx.Value);
+                    var result = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_WPS_RXOTAUPDATE_CMD, rx.Value);
+                    Util.WriteStatusLog(result, "Rx FW Update", rx.Key);
                     // A single empty reply or "Block Item" turns the flag false for good. The loop
                     // still sends the command to the remaining receivers.
                     allRxCanUpdate = (!string.IsNullOrEmpty(result) && result != "Block Item") && allRxCanUpdate;
@@ -1488,7 +1488,7 @@ namespace mdaTool.actionbar
                             // A result of true makes the caller show the time-out text instead of
                             // the updating mask. The first receiver found past the limit ends the
                             // scan.
-                            if ((DateTime.Now - DateTime.Parse(device.FwUpdateTimeStamp)).Minutes > 30)
+                            if ((DateTime.Now - DateTime.Parse(device.FwUpdateTimeStamp)).TotalMinutes > 30)
                             {
                                 return true;
                             }

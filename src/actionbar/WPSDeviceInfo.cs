@@ -36,6 +36,11 @@ namespace mdaTool.actionbar
             }
         }
 
+        /// <summary>
+        /// The IP of each receiver in RxNameList, by name: the update command goes to the IP.
+        /// </summary>
+        public Dictionary<string, string> RxIPs { get; } = new Dictionary<string, string>();
+
         /// <summary>OTA実行対象バージョン</summary>
         private string _otaVersion = string.Empty;
         /// <summary>OTA実行対象バージョン</summary>

@@ -101,7 +101,8 @@ namespace mdaTool.pop
 
                 if (resultString == null)
                 {
-                    Process.Start(_downloadPath);
+                    // The shell runs the installer, so it can ask for elevation.
+                    Process.Start(new ProcessStartInfo(_downloadPath) { UseShellExecute = true });
                     Application.Current.Shutdown();
                 }
                 else

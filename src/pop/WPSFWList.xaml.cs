@@ -39,12 +39,10 @@ namespace mdaTool.pop
             bt.Content = CultureHelper.Translate("Updating");
             bt.IsEnabled = false;
 
-            // RxNameList is comma separated, and the text before the first '-' in each entry is
-            // used as the receiver IP.
-            string[] rxList = wpsDevice.RxNameList.Split(',');
-            foreach (var rxName in rxList)
+            foreach (var rx in wpsDevice.RxIPs)
             {
-                string rxIP = rxName.Split('-')[0].Trim();
+                string rxName = rx.Key;
+                string rxIP = rx.Value;
 
                 // Commands go out one receiver at a time; each reply is awaited and logged before
                 // the next is sent.
