@@ -144,6 +144,8 @@ namespace mdaTool.Tests
             Assert.Equal("X_DLP_1.img", File.ReadAllText(table.FilePathDLP));
             Assert.Equal("", table.FilePathMCU);
             Assert.False(File.Exists(table.FolderPath + "readme.txt"));
+            File.Delete(table.FilePathLAN);
+            File.Delete(table.FilePathDLP);
         }
 
         [Fact]
