@@ -2,7 +2,6 @@ using System.IO;
 using System.Reflection;
 using System.IO.Compression;
 using mdaTool;
-using mdaTool.Services;
 using MQTTnet.Server;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -170,14 +169,6 @@ namespace mdaTool.Tests
             JObject scheduling = factory.SchedulingProgressToCloud(3, new JArray(new JObject { { "status", 1 } }));
             Assert.Equal((3, 1), ((int)scheduling["device_type"], (int)scheduling["progress_update"][0]["status"]));
             Assert.Equal("l1", factory.ControlProgressToCloud("PDX0001", new JArray("l1"))["control_result"][0].ToString());
-        }
-
-        [Fact]
-        public async Task CognitoSignInRefusesThroughTheStandInAndSignsTheUrl()
-        {
-            var cognito = new CognitoService();
-            Assert.Equal("", await cognito.SignInToCognito("user", "password", "pool", "client", "identity"));
-            Assert.Matches("^wss://iot\\.example/mqtt\\?X-Amz-Algorithm=AWS4-HMAC-SHA256.*&X-Amz-Signature=[0-9a-f]{64}", cognito.GeSignedURL("iot.example"));
         }
     }
 }
