@@ -6,7 +6,8 @@ namespace mdaTool
 {
     /// <summary>
     /// The start: log and culture first, then the licence gate, the password login and the main window.
-    /// Every exit calls Shutdown, so the program ends only there.
+    /// Every exit calls Shutdown; closing the licence or login window by its X ends the program too,
+    /// because the main window and its dialogs only hide and so stay open until Shutdown.
     /// </summary>
     public partial class App : Application
     {
