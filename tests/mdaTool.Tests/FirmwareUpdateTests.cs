@@ -129,7 +129,8 @@ namespace mdaTool.Tests
             string zip = Path.GetTempFileName();
             using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
             {
-                foreach (string name in new[] { "X_LAN_1.dld", "X_DLP_1.img", "readme.txt", "../evil_MCU_1.bin" })
+                // The model folder ends in "\", which is no separator on Linux: the escaping entry starts with "/".
+                foreach (string name in new[] { "X_LAN_1.dld", "X_DLP_1.img", "readme.txt", "/../../evil_MCU_1.bin" })
                 {
                     using (StreamWriter writer = new StreamWriter(archive.CreateEntry(name).Open())) writer.Write(name);
                 }
