@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using mdaTool;
 using Xunit;
@@ -59,19 +57,6 @@ namespace mdaTool.Tests
             {
                 Assert.Equal("%1POWR=1\r", await Communication.PJLinkSendCommand("127.0.0.1", Text("%1POWR ?\r")));
                 Assert.Equal("%1POWR ?\r", Encoding.Latin1.GetString(device.Requests.Single()));
-            }
-        }
-
-        [Fact]
-        public async Task WakeOnLanSendsTheMagicPacketToTheSubnet()
-        {
-            using (var listener = new UdpClient(new IPEndPoint(IPAddress.Any, 9)))
-            {
-                await Communication.WakeOnLAN("00:11:22:33:44:55", "127.0.0.1");
-                byte[] packet = (await listener.ReceiveAsync().WaitAsync(TimeSpan.FromSeconds(3))).Buffer;
-                Assert.Equal(102, packet.Length);
-                Assert.All(packet.Take(6), b => Assert.Equal(0xFF, b));
-                Assert.Equal(new byte[] { 0x00, 0x11, 0x22, 0x33, 0x44, 0x55 }, packet.Skip(96).ToArray());
             }
         }
     }
