@@ -41,7 +41,7 @@ namespace mdaTool
                         {
                             udp.Connect(ip, port);
                             await udp.SendAsync(command, command.Length);
-                            return (await udp.ReceiveAsync(cts.Token)).Buffer;
+                            return await ReadReply(async token => (await udp.ReceiveAsync(token)).Buffer, command, cts.Token);
                         }
                     }
                     using (var tcp = new TcpClient())
@@ -49,7 +49,7 @@ namespace mdaTool
                         await tcp.ConnectAsync(ip, port, cts.Token);
                         NetworkStream stream = tcp.GetStream();
                         await stream.WriteAsync(command, cts.Token);
-                        return await ReadReply(stream, cts.Token);
+                        return await ReadReply(stream, command, cts.Token);
                     }
                 }
             }
@@ -73,9 +73,9 @@ namespace mdaTool
                 {
                     await tcp.ConnectAsync(ip, port, cts.Token);
                     NetworkStream stream = tcp.GetStream();
-                    await ReadReply(stream, cts.Token);
+                    await ReadReply(stream, Array.Empty<byte>(), cts.Token);
                     await stream.WriteAsync(command, cts.Token);
-                    return Latin1.GetString(await ReadReply(stream, cts.Token));
+                    return Latin1.GetString(await ReadReply(stream, command, cts.Token));
                 }
             }
             catch (Exception ex)
@@ -115,11 +115,36 @@ namespace mdaTool
             }
         }
 
-        private static async Task<byte[]> ReadReply(NetworkStream stream, CancellationToken token)
+        private static Task<byte[]> ReadReply(NetworkStream stream, byte[] request, CancellationToken token)
         {
             byte[] buffer = new byte[4096];
-            int read = await stream.ReadAsync(buffer, token);
-            return buffer.Take(read).ToArray();
+            return ReadReply(async t => buffer.Take(await stream.ReadAsync(buffer, t)).ToArray(), request, token);
+        }
+
+        /// <summary>
+        /// Reads until the reply is whole: what follows a leading echo of the request ends with '#' (text)
+        /// or CR, LF may follow. A reply cut short by the deadline or a closed link is returned as it came.
+        /// </summary>
+        private static async Task<byte[]> ReadReply(Func<CancellationToken, Task<byte[]>> receive, byte[] request, CancellationToken token)
+        {
+            var reply = new List<byte>();
+            string echo = Latin1.GetString(request), rest;
+            try
+            {
+                do
+                {
+                    byte[] chunk = await receive(token);
+                    if (chunk.Length == 0)
+                        break;
+                    reply.AddRange(chunk);
+                    rest = Latin1.GetString(reply.ToArray());
+                    rest = (rest.StartsWith(echo, StringComparison.Ordinal) ? rest.Substring(echo.Length) : rest).TrimStart('\r', '\n').TrimEnd('\n');
+                } while (!rest.EndsWith('#') && !rest.EndsWith('\r'));
+            }
+            catch (OperationCanceledException) when (reply.Count > 0)
+            {
+            }
+            return reply.ToArray();
         }
     }
 }

@@ -399,10 +399,11 @@ namespace mdaTool
                                     // is the one selected in the action bar.
                                     await dmsDeviceStore.ExecuteCommand(tokenSource,
                                         mdaTreeNode.IPAddress == this.SelectedDevice.IP, force);
-                                    // errorWarning is set to "N/A" just before the switch, so for
-                                    // projectors the switch always takes the "N/A" case as
-                                    // written.
-                                    mdaTreeNode.errorWarning = "N/A";
+                                    // Projectors report their LED status; one that gives none keeps "N/A".
+                                    string led = Util.IsProjector(mdaTreeNode.deviceType)
+                                        ? await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_LEDSTATUS_CMD, mdaTreeNode.IPAddress, "", tokenSource, 8000)
+                                        : "";
+                                    mdaTreeNode.errorWarning = led == "" ? "N/A" : parseLED(led);
                                     if (Util.IsProjector(mdaTreeNode.deviceType))
                                     {
                                         switch (mdaTreeNode.errorWarning)
@@ -740,7 +741,7 @@ namespace mdaTool
         /// Takes the two characters after the first "P", the first "T" and the first "L" and joins
         /// them into a ledIndicator key. For example, "P01T02L03" gives "010203". A string that is
         /// too short makes Substring throw, and a key that is not in the table throws as well. An
-        /// empty input returns "None".
+        /// empty input and the all-normal code return "None".
         /// </summary>
         private string parseLED(string input)
         {
@@ -756,7 +757,7 @@ namespace mdaTool
             var currentValue1P = input.Substring(firstOpenParent, 2);
             var currentValue2P = input.Substring(firstOpenparenPower, 2);
             var combineP = currentValueP + currentValue1P + currentValue2P;
-            if (MdaCommand.Instance.ledIndicator[combineP].errorMessage != "")
+            if (MdaCommand.Instance.ledIndicator[combineP].errorMessage is not ("" or "Normal"))
             {
                 return MdaCommand.Instance.ledIndicator[combineP].errorMessage;
             }

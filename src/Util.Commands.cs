@@ -22,6 +22,8 @@ namespace mdaTool
         public const string ZALLARO_PROJECTOR_DLPFWVER_CMD = "*dlpfwver=?#";
         public const string ZALLARO_PROJECTOR_MCUFWVER_CMD = "*mcufwver=?#";
         public const string ZALLARO_PROJECTOR_LANFWVER_CMD = "*lanfwver=?#";
+        // The reply value is "P<2>T<2>L<2>" (e.g. "PSRTSRL00"), the LED code MainWindow.parseLED reads.
+        public const string ZALLARO_PROJECTOR_LEDSTATUS_CMD = "*ledstatus=?#";
 
         public const string ZALLARO_WPS_FIRMWARE_CMD = "*firmware=?#";
         public const string ZALLARO_WPS_SERIALNUMBER_CMD = "*serialnumber=?#";

@@ -20,6 +20,15 @@ namespace mdaTool.Tests
         }
 
         [Fact]
+        public async Task EchoThenAnswerInTwoWritesGivesTheValue()
+        {
+            using (new FakeDevice(8000, request => Text("\r\n*POW=STANDBYMODE#\r\n"), echo: true))
+            {
+                Assert.Equal("*pow=?#\r\n*POW=STANDBYMODE#\r\n", await Communication.SendCommand("127.0.0.1", "*pow=?#", IPPort.TCP_CR));
+            }
+        }
+
+        [Fact]
         public async Task WpsPortGoesOverUdp()
         {
             using (new FakeDevice(IPPort.UDP_WPS, request => Text("*MODELNAME=RX1#"), udp: true))

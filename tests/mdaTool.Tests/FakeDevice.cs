@@ -14,7 +14,8 @@ namespace mdaTool.Tests
 
     /// <summary>
     /// A fake device on 127.0.0.1: answers each request with reply(request), over TCP or UDP. A TCP
-    /// device may greet first (PJLink). Received requests are kept in Requests.
+    /// device may greet first (PJLink) and may echo each request, a moment before its answer. Received
+    /// requests are kept in Requests.
     /// </summary>
     public sealed class FakeDevice : IDisposable
     {
@@ -23,7 +24,7 @@ namespace mdaTool.Tests
         private readonly UdpClient _udp;
         public readonly List<byte[]> Requests = new List<byte[]>();
 
-        public FakeDevice(int port, Func<byte[], byte[]> reply, bool udp = false, byte[] greeting = null)
+        public FakeDevice(int port, Func<byte[], byte[]> reply, bool udp = false, byte[] greeting = null, bool echo = false)
         {
             if (udp)
             {
@@ -62,6 +63,11 @@ namespace mdaTool.Tests
                             {
                                 byte[] request = buffer.Take(read).ToArray();
                                 lock (Requests) Requests.Add(request);
+                                if (echo)
+                                {
+                                    await stream.WriteAsync(request);
+                                    await Task.Delay(200);
+                                }
                                 byte[] answer = reply(request);
                                 if (answer != null)
                                     await stream.WriteAsync(answer);
