@@ -621,7 +621,7 @@ namespace mdaTool.actionbar
                 }
                 DateTime startTime = new DateTime(Info.StartDate.Year, Info.StartDate.Month, Info.StartDate.Day,
                                                   Info.CalibrationTime.Hour, Info.CalibrationTime.Minute, 0);
-                TimeSpan ts = DateTime.Now.Subtract(startTime);
+                TimeSpan ts = startTime > DateTime.Now ? TimeSpan.Zero : DateTime.Now.Subtract(startTime);
 
                 // Frequency is matched either by its name or by its digit code.
                 if (Info.Frequency == "Once" || Info.Frequency == "0")
@@ -678,7 +678,7 @@ namespace mdaTool.actionbar
                 }
                 DateTime startTime = new DateTime(Info.StartDate.Year, Info.StartDate.Month, Info.StartDate.Day,
                                                   Info.PowerOnTime.Hour, Info.PowerOnTime.Minute, 0);
-                TimeSpan ts = DateTime.Now.Subtract(startTime);
+                TimeSpan ts = startTime > DateTime.Now ? TimeSpan.Zero : DateTime.Now.Subtract(startTime);
 
                 if (Info.Frequency == "Once" || Info.Frequency == "0")
                 {
@@ -726,7 +726,7 @@ namespace mdaTool.actionbar
                 {
                     DateTime startTime = new DateTime(Info.StartDate.Year, Info.StartDate.Month, Info.StartDate.Day,
                                                       Info.PowerOffTime.Hour, Info.PowerOffTime.Minute, 0);
-                    TimeSpan ts = DateTime.Now.Subtract(startTime);
+                    TimeSpan ts = startTime > DateTime.Now ? TimeSpan.Zero : DateTime.Now.Subtract(startTime);
 
                     if (Info.Frequency == "Once" || Info.Frequency == "0")
                     {
