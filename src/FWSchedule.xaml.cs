@@ -363,7 +363,7 @@ namespace mdaTool
 
         var response = await _cloudCommunicater.CheckFirmware(new JObject
           {
-            {JsonConfig.MAC_ADDRESS, Util.MacAddress},
+            {JsonConfig.MAC_ADDRESS, node.MacAddress},
             {JsonConfig.MODEL, node.modelName},
             {JsonConfig.PANEL, node.Panel},
             {JsonConfig.VERSION, version}
