@@ -433,7 +433,7 @@ namespace mdaTool
         // WPS receiver status (reply to ZALLARO_WPS_RXUPDATINGSTATUS) to a resource key.
         public static readonly Dictionary<string, string> ZALLARO_WPS_RXSTATUSDICTIONARY = new Dictionary<string, string>
         {
-            { "0", "Normal" }, { "1", "Rx_Updating" }, { "2", "Tx_Updating" }
+            { "0", "Normal" }, { "1", "Rx_Updating" }, { "2", "Tx_Updating" }, { "3", "FW_Downloading" }, { "4", "FW_Updating" }
         };
         #endregion
     }
