@@ -1252,7 +1252,7 @@ namespace mdaTool.actionbar
                 if (device.OtaVersion == fwVersion) //already exist
                 {
                     // A name already in the group's list is not counted twice.
-                    if (device.RxNameList.Contains(name))
+                    if (device.RxIPs.ContainsKey(name))
                         return;
                     device.RxNameList = device.RxNameList + ", " + name;
                     device.RxIPs[name] = ip;
