@@ -258,6 +258,7 @@ namespace mdaTool.actionbar
             Switch(68, Grid_Control_Single, 2, 0, Tr("Key_Lock"));
             Switch(73, Grid_Control_Single, 2, 3, Tr("Remote_Lock"));
             Switch(78, Grid_Control_Single, 3, 0, Tr("Air_Ionizer"));
+            Label_Air_Ionizer.Visibility = Radio_AirIonizer_On.Visibility = Radio_AirIonizer_Off.Visibility = Visibility.Hidden;
             Add(83, new Separator(), Grid_Control_Single, 4, 0, 6);
             Titled(84, Grid_Control_Single, 5, 0, Header(Tr("Standby_Mode_Settings")), 6);
             Switch(86, Grid_Control_Single, 6, 0, Tr("Network_"));
