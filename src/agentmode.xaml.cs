@@ -617,6 +617,8 @@ namespace mdaTool
                                         node.Panel = jObj["message"]["panel"].ToString() == "" ? "WW" : jObj["message"]["panel"].ToString();
                                         node.DeviceVersion = jObj["message"]["sys_fw_ver"].ToString();
                                         node.ClientAppVersion = jObj["message"]["version"].ToString();
+                                        node.Architecture = jObj["message"]["architecture"]?.ToObject<string[]>();
+                                        node.Edla_flag = (int?)jObj["message"]["edla_flag"] ?? 0;
                                         InfoUpdateToCloud(jObj, node);
                                     }
                                     else Util.Log("[Cloud]Projector Client not reply");
@@ -659,6 +661,8 @@ namespace mdaTool
                                         node.Panel = jObj["message"]["panel"].ToString() == "" ? "WW" : jObj["message"]["panel"].ToString();
                                         node.DeviceVersion = jObj["message"]["sys_fw_ver"].ToString();
                                         node.ClientAppVersion = jObj["message"]["version"].ToString();
+                                        node.Architecture = jObj["message"]["architecture"]?.ToObject<string[]>();
+                                        node.Edla_flag = (int?)jObj["message"]["edla_flag"] ?? 0;
                                         InfoUpdateToCloud(jObj, node);
                                     }
                                     else Util.Log("[Cloud]Monitor Client not reply");
