@@ -16,7 +16,7 @@ namespace mdaTool
             base.OnStartup(e);
             LogSystem.Init();
             CultureHelper.SetCulture(ConfigSetting.Default.CurrentLangue);
-            if (Settings.Default.License == string.Empty)
+            if (Util.DecodeSaltedHash(Settings.Default.License, LoginDialog.PasswordSalt) != "123456789")
             {
                 new licenseLogInDialog(ShowFirstWindow).Show();
             }
