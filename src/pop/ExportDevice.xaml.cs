@@ -318,15 +318,15 @@ namespace mdaTool.pop
                         // An empty value makes the element serialize as <node ...></node> instead
                         // of a self-closing tag.
                         nodeElement.Value = "";
-                        // SetAttributeValue with a null value adds no attribute, so missing fields
-                        // are left out rather than written as empty.
+                        // SetAttributeValue with a null value adds no attribute; the import requires
+                        // description, so a null one (a scanned device) is written empty.
                         nodeElement.SetAttributeValue("name", eachItem.Name);
                         nodeElement.SetAttributeValue("ip", eachItem.IPAddress);
                         nodeElement.SetAttributeValue("modelName", eachItem.Model);
                         nodeElement.SetAttributeValue("brandName", eachItem.BrandName);
                         nodeElement.SetAttributeValue("mac", eachItem.MacAdress);
                         nodeElement.SetAttributeValue("sn", eachItem.SerialNumber);
-                        nodeElement.SetAttributeValue("description", eachItem.Description);
+                        nodeElement.SetAttributeValue("description", eachItem.Description ?? "");
                         nodeElementsList.Add(nodeElement);
                     }
                 }
