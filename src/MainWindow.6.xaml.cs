@@ -657,6 +657,7 @@ namespace mdaTool
             layoutRoot.Children.Add(actionPanel);
             layoutRoot.Children.Add(actionSplitter);
 
+            Title = CultureHelper.Translate("MainWindowTitle");
             Content = layoutRoot;
         }
 
