@@ -1,4 +1,3 @@
-// Reads cloud MQTT topics and builds the shadow documents the agent publishes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,6 +5,9 @@ using Newtonsoft.Json.Linq;
 
 namespace mdaTool
 {
+    /// <summary>
+    /// Reads cloud MQTT topics and builds the shadow documents the agent publishes.
+    /// </summary>
     public class APIAdapter
     {
         public class TopicInfomation

@@ -1,10 +1,3 @@
-// Link to the client app on smart devices: commands, file hand-over and messages the clients push.
-// Every exchange is one TCP connection on IPPort.TCP_CLIENT carrying one JSON object per line (UTF-8):
-//  - this PC to a client: {"command", "message"}; the client answers {"status": "OK" or a reason, "message"?}.
-//  - a client to this PC (while StartListenClient is in force): {"command", "mac_address", "message", ...},
-//    raised as OnClientMessageReceive(command, the whole object).
-//  - files: the command's message carries this PC's "ip" and a "port" (and "size" of a file sent); after
-//    answering "OK" the client connects there and reads the file, or writes the file it sends, then closes.
 using System;
 using System.IO;
 using System.Net;
@@ -17,6 +10,15 @@ using Newtonsoft.Json.Linq;
 
 namespace mdaTool
 {
+    /// <summary>
+    /// Link to the client app on smart devices: commands, file hand-over and messages the clients push.
+    /// Every exchange is one TCP connection on IPPort.TCP_CLIENT carrying one JSON object per line (UTF-8):
+    ///  - this PC to a client: {"command", "message"}; the client answers {"status": "OK" or a reason, "message"?}.
+    ///  - a client to this PC (while StartListenClient is in force): {"command", "mac_address", "message", ...},
+    ///    raised as OnClientMessageReceive(command, the whole object).
+    ///  - files: the command's message carries this PC's "ip" and a "port" (and "size" of a file sent); after
+    ///    answering "OK" the client connects there and reads the file, or writes the file it sends, then closes.
+    /// </summary>
     public class ClientCommunicater
     {
         private const int Timeout = 5000;

@@ -1,6 +1,3 @@
-// Agent-mode link to the cloud: REST calls and the MQTT connection (shadow and custom topics).
-// The REST paths, the MQTT-info reply and the topic suffixes below are this program's own choice
-// (the README lists them); the thing names and the custom command topics follow agentmode.xaml.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +16,9 @@ using Newtonsoft.Json.Linq;
 namespace mdaTool
 {
     /// <summary>
+    /// Agent-mode link to the cloud: REST calls and the MQTT connection (shadow and custom topics).
+    /// The REST paths, the MQTT-info reply and the topic suffixes below are this program's own choice
+    /// (the README lists them); the thing names and the custom command topics follow agentmode.xaml.cs.
     /// Every REST call is a JSON POST; a call that fails answers null (reports are not retried).
     /// GetLinkInfo asks the server of ConfigSetting.DmsAgentServerSetting for the REST address of
     /// the environment; until then that server is used, so a CheckFirmware needs no link first.

@@ -1,4 +1,3 @@
-// Socket transport to devices: one request, one reply (TCP, UDP for WPS, PJLink, Wake-on-LAN).
 using System;
 using System.Linq;
 using System.Net;
@@ -9,6 +8,9 @@ using System.Threading.Tasks;
 
 namespace mdaTool
 {
+    /// <summary>
+    /// Socket transport to devices: one request, one reply (TCP, UDP for WPS, PJLink, Wake-on-LAN).
+    /// </summary>
     public static class Communication
     {
         private const int Timeout = 3000;

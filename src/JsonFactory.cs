@@ -1,4 +1,3 @@
-// Builds the JSON bodies the agent sends to the cloud and to device clients.
 using System;
 using System.IO;
 using Newtonsoft.Json.Linq;
@@ -7,6 +6,7 @@ using mdaTool.actionbar;
 namespace mdaTool
 {
     /// <summary>
+    /// Builds the JSON bodies the agent sends to the cloud and to device clients.
     /// Reports to the cloud carry the agent's id and the device's id; a report of a client message
     /// forwards every field of the message.
     /// </summary>

@@ -1,4 +1,3 @@
-// Internet and web-server helpers: connectivity, HTTP queries, version and model-JSON updates, password zips.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +10,9 @@ using mdaTool.pop;
 
 namespace mdaTool
 {
+    /// <summary>
+    /// Internet and web-server helpers: connectivity, HTTP queries, version and model-JSON updates, password zips.
+    /// </summary>
     public static class WebServerService
     {
         /// <summary>

@@ -1,4 +1,3 @@
-// Reads an APK's name, package and version from its binary AndroidManifest.xml and resources.arsc.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,6 +6,9 @@ using System.Text;
 
 namespace mdaTool.StringHelper
 {
+    /// <summary>
+    /// Reads an APK's name, package and version from its binary AndroidManifest.xml and resources.arsc.
+    /// </summary>
     public class ApkInfoParser
     {
         // Chunk types of the Android binary resource format.

@@ -1,4 +1,3 @@
-// Schedule tab for monitors: the device clock and the on-device daily power schedule slots (RTC).
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -9,6 +8,9 @@ using System.Windows.Controls;
 
 namespace mdaTool.actionbar
 {
+    /// <summary>
+    /// Schedule tab for monitors: the device clock and the on-device daily power schedule slots (RTC).
+    /// </summary>
     public partial class ActionBarDailySchedule : UserControl, INotifyPropertyChanged
     {
         private const int BIGPAGE_WIDTH = 630;

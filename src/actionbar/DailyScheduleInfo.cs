@@ -1,9 +1,9 @@
-// One on-device daily schedule slot of a monitor: power-on/off times, input source, repeat and enable state.
 using System.ComponentModel;
 
 namespace mdaTool.actionbar
 {
     /// <summary>
+    /// One on-device daily schedule slot of a monitor: power-on/off times, input source, repeat and enable state.
     /// Times are "HH:mm", or "n/a" when the slot does not use them. Frequence is "EveryDay",
     /// "Weekday", "Weekend", a day list such as "Mon/Wed", or "n/a" for an empty slot.
     /// </summary>
