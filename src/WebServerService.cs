@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Ionic.Zip;
 using Ionic.Zlib;
 using mdaTool.pop;
+using Newtonsoft.Json.Linq;
 
 namespace mdaTool
 {
@@ -53,13 +55,13 @@ namespace mdaTool
                 if (!string.IsNullOrEmpty(body))
                 {
                     byte[] data = System.Text.Encoding.UTF8.GetBytes(body);
-                    using (System.IO.Stream stream = await request.GetRequestStreamAsync())
+                    using (Stream stream = await request.GetRequestStreamAsync())
                     {
                         await stream.WriteAsync(data, 0, data.Length);
                     }
                 }
                 using (WebResponse response = await request.GetResponseAsync())
-                using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
                     return await reader.ReadToEndAsync();
                 }
@@ -85,7 +87,7 @@ namespace mdaTool
             try
             {
                 byte[] archive;
-                using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient())
+                using (HttpClient client = new HttpClient())
                 {
                     archive = await client.GetByteArrayAsync(ConfigSetting.Default.JsonUpdateUrl, cts.Token);
                 }
@@ -120,29 +122,29 @@ namespace mdaTool
         private static bool SaveJsonSet(byte[] archive)
         {
             bool changed = false;
-            using (System.IO.Compression.ZipArchive zip = new System.IO.Compression.ZipArchive(new System.IO.MemoryStream(archive)))
+            using (System.IO.Compression.ZipArchive zip = new System.IO.Compression.ZipArchive(new MemoryStream(archive)))
             {
                 foreach (System.IO.Compression.ZipArchiveEntry entry in zip.Entries)
                 {
                     string[] parts = entry.FullName.Split('/');
                     if (parts.Length != 2 || !jsonFolders.Contains(parts[0]) || parts[1] == "" || parts[1] == "." || parts[1] == ".."
-                        || parts[1].IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
+                        || parts[1].IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
                     {
                         continue;
                     }
                     byte[] content;
-                    using (System.IO.Stream stream = entry.Open())
-                    using (System.IO.MemoryStream memory = new System.IO.MemoryStream())
+                    using (Stream stream = entry.Open())
+                    using (MemoryStream memory = new MemoryStream())
                     {
                         stream.CopyTo(memory);
                         content = memory.ToArray();
                     }
                     string folder = Util.MdaFolderPath + parts[0] + @"\";
                     string target = folder + parts[1];
-                    if (!System.IO.File.Exists(target) || !System.IO.File.ReadAllBytes(target).SequenceEqual(content))
+                    if (!File.Exists(target) || !File.ReadAllBytes(target).SequenceEqual(content))
                     {
-                        System.IO.Directory.CreateDirectory(folder);
-                        System.IO.File.WriteAllBytes(target, content);
+                        Directory.CreateDirectory(folder);
+                        File.WriteAllBytes(target, content);
                         changed = true;
                     }
                 }
@@ -174,7 +176,7 @@ namespace mdaTool
             CancellationTokenSource cts = checkVersionCts = new CancellationTokenSource();
             Task.Run(async () =>
             {
-                Newtonsoft.Json.Linq.JObject newer = await CheckVersion();
+                JObject newer = await CheckVersion();
                 if (newer != null && !cts.IsCancellationRequested)
                 {
                     aboutPage.LastedVersion = newer["version"].ToString();
@@ -194,12 +196,12 @@ namespace mdaTool
         /// The reply of the version service, {"version": "x.y.z.w", "download_path": installer
         /// URL}, when its version is above this program's; otherwise null.
         /// </summary>
-        internal static async Task<Newtonsoft.Json.Linq.JObject> CheckVersion()
+        internal static async Task<JObject> CheckVersion()
         {
             try
             {
                 HttpWebRequest request = CreateHttpWebRequest(ConfigSetting.Default.SoftwareVersionUrl, null, "application/json", "application/json", "GET", 5000, false);
-                Newtonsoft.Json.Linq.JObject reply = Newtonsoft.Json.Linq.JObject.Parse(await Query(request, ""));
+                JObject reply = JObject.Parse(await Query(request, ""));
                 return Version.Parse(reply["version"].ToString()) > Version.Parse(ConfigSetting.Version) ? reply : null;
             }
             catch (Exception ex)
@@ -217,10 +219,10 @@ namespace mdaTool
         {
             try
             {
-                using (var client = new System.Net.Http.HttpClient())
+                using (var client = new HttpClient())
                 {
                     string reply = await client.GetStringAsync(ConfigSetting.Default.DmsAgentServerSetting + "/country-code");
-                    return Newtonsoft.Json.Linq.JObject.Parse(reply)[JsonConfig.COUNTRY_CODE].ToString();
+                    return JObject.Parse(reply)[JsonConfig.COUNTRY_CODE].ToString();
                 }
             }
             catch (Exception e)
