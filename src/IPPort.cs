@@ -10,12 +10,4 @@ namespace mdaTool
         public const int UDP_WPS = 5888;    // wireless-presentation receivers
         public const int TCP_CLIENT = 5960; // client app on smart devices; this PC listens on it for their messages
     }
-
-    /// <summary>
-    /// ProjectorObject.Status values of the firmware updaters.
-    /// </summary>
-    public static class ProjectorStatus
-    {
-        public const int UpdatePending = 0;
-    }
 }
