@@ -51,7 +51,6 @@ namespace mdaTool
 
         // Shadow replies the agent listens to; "get" ones are dropped once answered.
         private const string GetAccepted = "/shadow/get/accepted";
-        private const string UpdateAccepted = "/shadow/update/accepted";
 
         // Client certificate files: the zip the cloud sends (CZF) and what is extracted from it.
         private const string CertFile = "certificate.pem.crt";
