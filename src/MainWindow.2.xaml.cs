@@ -399,11 +399,7 @@ namespace mdaTool
                                     // is the one selected in the action bar.
                                     await dmsDeviceStore.ExecuteCommand(tokenSource,
                                         mdaTreeNode.IPAddress == this.SelectedDevice.IP, force);
-                                    // Projectors report their LED status; one that gives none keeps "N/A".
-                                    string led = Util.IsProjector(mdaTreeNode.deviceType)
-                                        ? await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_LEDSTATUS_CMD, mdaTreeNode.IPAddress, "", tokenSource, 8000)
-                                        : "";
-                                    mdaTreeNode.errorWarning = led == "" ? "N/A" : parseLED(led);
+                                    mdaTreeNode.errorWarning = await ReadErrorWarning(mdaTreeNode, tokenSource);
                                     if (Util.IsProjector(mdaTreeNode.deviceType))
                                     {
                                         switch (mdaTreeNode.errorWarning)
@@ -735,6 +731,18 @@ namespace mdaTool
                     await Util.AgentMode.ScheduleSetOffLine(scheduleProgress, node);
                 }                  
             }
+        }
+
+        /// <summary>
+        /// A projector's LED status as parseLED reads it; "N/A" for other devices and for a projector
+        /// that gives none.
+        /// </summary>
+        private async Task<string> ReadErrorWarning(MDATreeNode node, CancellationTokenSource tokenSource)
+        {
+            string led = Util.IsProjector(node.deviceType)
+                ? await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_LEDSTATUS_CMD, node.IPAddress, "", tokenSource, 8000)
+                : "";
+            return led == "" ? "N/A" : parseLED(led);
         }
 
         /// <summary>

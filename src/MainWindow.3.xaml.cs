@@ -364,10 +364,7 @@ namespace mdaTool
                             // ZallaRo devices are queried through DMSDeviceStore. Others only get a
                             // PJLink power read and, for an unknown brand, a PJLink brand read.
                             await localStore.ExecuteCommand(tokenSource, node.IPAddress == SelectedDevice.IP, true);
-                            string led = Util.IsProjector(node.deviceType)
-                                ? await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_LEDSTATUS_CMD, node.IPAddress, "", tokenSource, 8000)
-                                : "";
-                            node.errorWarning = led == "" ? "N/A" : parseLED(led);
+                            node.errorWarning = await ReadErrorWarning(node, tokenSource);
                             if (Util.IsProjector(node.deviceType))
                             {
                                 switch (node.errorWarning)
