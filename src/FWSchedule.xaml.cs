@@ -378,6 +378,7 @@ namespace mdaTool
           else
           {
             Util.Log($"result_code: " + response["result_code"].ToString());
+            StopLocalListener();
             return false;
           }
         }
@@ -385,6 +386,7 @@ namespace mdaTool
         {
           Util.Log("Schedule local fw update Stop : " + e.Message);
           showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
+          StopLocalListener();
           return false;
         }
 
@@ -409,6 +411,7 @@ namespace mdaTool
           if (!string.IsNullOrEmpty(downloadCloudResult))
           {
             showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
+            StopLocalListener();
             return false;
           }
         }
@@ -432,7 +435,7 @@ namespace mdaTool
             {
               Util.Log("TranslateFileToClient :" + DownloadMessage);
               showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
-
+              StopLocalListener();
               return false;
             }
           }
@@ -440,6 +443,7 @@ namespace mdaTool
           {
             Util.Log("Schedule local fw update ping fail");
             showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
+            StopLocalListener();
             return false;
           }
 
@@ -448,6 +452,7 @@ namespace mdaTool
         {
           Util.Log("Schedule local fw update Stop : " + e.Message);
           showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
+          StopLocalListener();
           return false;
         }
         await Task.Delay(3000);
@@ -471,6 +476,12 @@ namespace mdaTool
           dialog.Topmost = true;
           dialog.Show();
         });
+      }
+
+      private void StopLocalListener()
+      {
+        _clientCommunicater.OnClientMessageReceive -= LocalMsgFromClient;
+        _clientCommunicater.StopListenClient();
       }
 
       public void StopTimer()
