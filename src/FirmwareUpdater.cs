@@ -285,6 +285,9 @@ namespace mdaTool
                 catch (Exception e)
                 {
                     Util.Log("Exception Thrown: " + e.StackTrace);
+                    int status = Convert.ToInt32(ENUM_CJOB4TRANFER_WORK_TYPE.ENUM_CJOB4TRANFER_WORK_TYPE_ERROR_TRANSFER);
+                    _projector.Status = status;
+                    Util.StatusLogAndLog(string.Format("[{0}] Failed({1})", _projector.DeviceName, status));
                 }
             }
 
@@ -436,7 +439,15 @@ namespace mdaTool
                         Util.Log(string.Format("thread[{0}] Wait for last daemon & donwloadTask end...", projector.Index));
                         // Every worker waits at least 30 seconds, even when the unpack finishes
                         // sooner.
-                        await Task.WhenAll(downloadTask, Task.Delay(TimeSpan.FromSeconds(30)));
+                        try
+                        {
+                            await Task.WhenAll(downloadTask, Task.Delay(TimeSpan.FromSeconds(30)));
+                        }
+                        catch (Exception e)
+                        {
+                            Util.Log("Exception Thrown: " + e.StackTrace);
+                            projector.HasAnyUpdatableFile = false;
+                        }
 
                         //存在本地(mdaToolLocalized)已经没有下载文件却获取到最新的文件路径的问题，所以在更新前需要判空
                         if (string.IsNullOrEmpty(projectorsDictionary.FilePathLAN) &&
