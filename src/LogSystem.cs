@@ -33,21 +33,26 @@ namespace mdaTool
             // "<assembly>-2024-01-31.log". A new file appears the first time a day is written to.
             string path = logDir + "\\" + Assembly.GetCallingAssembly().GetName().Name + DateTime.Now.ToString("-yyyy-MM-dd") + ".log";
             mtx.WaitOne();
-            if (!File.Exists(path))
+            try
             {
-                File.Create(path).Close();
+                if (!File.Exists(path))
+                {
+                    File.Create(path).Close();
 
-                // Old logs are pruned only when a new day's file is created, besides once at Init.
-                deleteDatedLog();
+                    // Old logs are pruned only when a new day's file is created, besides once at Init.
+                    deleteDatedLog();
+                }
+
+                msg = DateTime.Now.ToString("HH:mm:ss.fff ") + msg;
+                using (StreamWriter sw = File.AppendText(path))
+                {
+                    sw.WriteLine(msg);
+                }
             }
-
-            msg = DateTime.Now.ToString("HH:mm:ss.fff ") + msg;
-            using (StreamWriter sw = File.AppendText(path))
+            finally
             {
-                sw.WriteLine(msg);
+                mtx.ReleaseMutex();
             }
-
-            mtx.ReleaseMutex();
         }
 
         /// <summary>

@@ -1,8 +1,11 @@
+using System.IO;
 using mdaTool;
 using Xunit;
 
 namespace mdaTool.Tests
 {
+    // Not run beside other tests: one case locks today's log file.
+    [Collection("DevicePorts")]
     public class UtilTests
     {
         [Fact]
@@ -54,6 +57,17 @@ namespace mdaTool.Tests
             Assert.NotEqual("s3cret", Util.DecodeSaltedHash(encoded, "other"));
             Assert.Equal("", Util.DecodeSaltedHash("not base64!", "salt"));
             Assert.Equal("", Util.DecodeSaltedHash("", "salt"));
+        }
+
+        [Fact]
+        public void LoggingGoesOnAfterAWriteToALockedLogFailed()
+        {
+            Util.Log("before");
+            using (File.Open(Util.DMSLocalLogFile, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.ThrowsAny<IOException>(() => Util.Log("locked"));
+            }
+            Assert.True(Task.Run(() => Util.Log("after")).Wait(5000));
         }
     }
 }
