@@ -101,6 +101,10 @@ namespace mdaTool
                     if (!taskResult)
                     {
                         Util.Log($"[Cloud]OTA Firmware Update download fail.");
+                        if (File.Exists(destinationPath))
+                        {
+                            File.Delete(destinationPath);
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -290,8 +294,8 @@ namespace mdaTool
                 bool isUpdateDLP = IsFirmwareUpdateNeeded(device.Device, FWType.DLP);
                 bool isUpdateLAN = IsFirmwareUpdateNeeded(device.Device, FWType.LAN);
 
-                string dlpFileName = $"{key}_DLP_{_dlpInfo[key]["version"]}.img";
-                string lanFileName = $"{key}_LAN_{_lanInfo[key]["version"]}.dld";
+                string dlpFileName = $"{key}_DLP_{(isUpdateDLP ? _dlpInfo[key]["version"] : null)}.img";
+                string lanFileName = $"{key}_LAN_{(isUpdateLAN ? _lanInfo[key]["version"] : null)}.dld";
 
                 if (!IsPlainFileName(dlpFileName) || !IsPlainFileName(lanFileName))
                 {
@@ -307,7 +311,10 @@ namespace mdaTool
                     downloadTask.Add(Task.Run(async () =>
                     {
                         await DownloadFromUrl(_dlpInfo[key]["ota_file_path"].ToString(), dlpFilePath);
-                        projectorsDictionary.FilePathDLP = dlpFilePath;
+                        if (File.Exists(dlpFilePath))
+                        {
+                            projectorsDictionary.FilePathDLP = dlpFilePath;
+                        }
                     }));
                 }
                 else if (isUpdateDLP)
@@ -322,7 +329,10 @@ namespace mdaTool
                     downloadTask.Add(Task.Run(async () =>
                     {
                         await DownloadFromUrl(_lanInfo[key]["ota_file_path"].ToString(), lanFilePath);
-                        projectorsDictionary.FilePathLAN = lanFilePath;
+                        if (File.Exists(lanFilePath))
+                        {
+                            projectorsDictionary.FilePathLAN = lanFilePath;
+                        }
                     }));
                 }
                 else if (isUpdateLAN)

@@ -160,5 +160,23 @@ namespace mdaTool.Tests
             Assert.True((int)call("RawVersion", call("VersionNormalizer", "1.10")) > (int)call("RawVersion", call("VersionNormalizer", "1.9.9")));
             Assert.Equal(-1, call("RawVersion", "NIW"));
         }
+
+        [Fact]
+        public async Task OtaDownloadCutShortLeavesNoImageBehind()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            int port = ((IPEndPoint)server.LocalEndpoint).Port;
+            _ = Task.Run(async () =>
+            {
+                using TcpClient client = await server.AcceptTcpClientAsync();
+                await client.GetStream().ReadAsync(new byte[4096]);
+                await client.GetStream().WriteAsync(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\n0123456789"));
+            });
+            string image = Path.Combine(Path.GetTempPath(), $"PJ_DLP_{port}.img");
+            await OTAFirmwareUpdater.DownloadFromUrl($"http://127.0.0.1:{port}/PJ_DLP.img", image);
+            server.Stop();
+            Assert.False(File.Exists(image));
+        }
     }
 }
