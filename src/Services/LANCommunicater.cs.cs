@@ -186,6 +186,7 @@ namespace mdaTool.Services
                     if (bDeviceExisted == true)
                     {
                         bool isEnabled = item["enabled"].ToString() == "1" ? true : false;
+                        oldSchedule.IsChecked = isEnabled;
                         // The flag tracks whether the key is present, not its value. A null
                         // power_on sets the flag but leaves the old time in place.
                         oldSchedule.Info.IsPowerOnChecked = item.ContainsKey("power_on");
@@ -267,9 +268,9 @@ namespace mdaTool.Services
                 if (bDelete == true)
                 {
                     // In this branch the hash id is not in HashIdList, so a matching schedule is
-                    // expected to be missing and First throws InvalidOperationException.
-                    var delSchedule = Util.ActionBarSchedule.ScheduleList.First(schedule => schedule.ScheduleHashId == schedule_hash_id);
-                    delSchedule.StopTimer();
+                    // expected to be missing and the delete is then ignored.
+                    var delSchedule = Util.ActionBarSchedule.ScheduleList.FirstOrDefault(schedule => schedule.ScheduleHashId == schedule_hash_id);
+                    delSchedule?.StopTimer();
                     Util.ActionBarSchedule.ScheduleList.Remove(delSchedule);
                     Util.ActionBarSchedule.HashIdList.Remove(schedule_hash_id);
                     Util.Log("ScheduleSet delete hash id:" + schedule_hash_id);
@@ -302,9 +303,9 @@ namespace mdaTool.Services
                     {
                         info.WeekNum = Convert.ToInt32(item["repeat_interval"]);
                     }
-                    // Unlike the update path, start_date is not null-checked here. A null value
-                    // converts to DateTime.MinValue instead of being skipped.
-                    info.StartDate = Convert.ToDateTime(item["start_date"].ToString());
+                    // Unlike the update path, a null start_date is not skipped here. It becomes
+                    // DateTime.MinValue.
+                    info.StartDate = item["start_date"].Type != JTokenType.Null ? Convert.ToDateTime(item["start_date"].ToString()) : DateTime.MinValue;
                     if (item["day"].Type != JTokenType.Null)
                     {
                         var days = item["day"].ToArray();
