@@ -244,11 +244,11 @@ namespace mdaTool.actionbar
             {
                 description = otaVersion;
             }
-            else if (mostUpdatedCount == txCount) // All buttons are the newest FW
+            else if (txCount > 0 && mostUpdatedCount == txCount) // All buttons are the newest FW
             {
                 description = CultureHelper.Translate("Most_Updated");
             }
-            else if (updatingCount == txCount) // Updating...
+            else if (txCount > 0 && updatingCount == txCount) // Updating...
             {
                 description = CultureHelper.Translate("Updating");
             }
