@@ -140,7 +140,7 @@ namespace mdaTool.pop
                 ButtonAdd.IsEnabled = NewDeviceList.Count != 0 && DataGridClickAll.IsChecked.Value ? true : false;
 
                 // isCancel suppresses the "no new device" dialog after the user cancels.
-                if (NewDeviceList.Count == 0 && !isCancel)
+                if (NewDeviceList.Count == 0 && !isCancel && !cts.IsCancellationRequested)
                 {
                     String str = CultureHelper.Translate("Unable_to_find_any_new_device") + ".\n\n"
                             + CultureHelper.Translate("Please_have_a_check_if_they_are_already_added_before") + "\n";
@@ -198,7 +198,7 @@ namespace mdaTool.pop
                     await Task.WhenAll(tasks);
                     DataGridClickAll.IsChecked = NewDeviceList.Count != 0 ? true : false;
                     ButtonAdd.IsEnabled = NewDeviceList.Count != 0 && DataGridClickAll.IsChecked.Value ? true : false;
-                    if (NewDeviceList.Count == 0 && !isCancel)
+                    if (NewDeviceList.Count == 0 && !isCancel && !cts.IsCancellationRequested)
                     {
                         await Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {
