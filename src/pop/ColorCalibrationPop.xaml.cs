@@ -274,9 +274,11 @@ namespace mdaTool.pop
             // execution still runs the lines below the if.
             if (NextButton.Content as string == CultureHelper.Translate("BtnSave"))
             {
+                // Nothing is saved while the time picker is empty, because Value is nullable.
+                if (!DateTimeUpDownAutoCalibration.Value.HasValue)
+                    return;
                 _info.IsPowerOnChecked = false;
                 _info.IsPowerOffChecked = false;
-                // Throws if the time picker is empty, because Value is nullable.
                 _info.CalibrationTime = DateTimeUpDownAutoCalibration.Value.Value;
                 _info.ColorMode = GetScheduleColorMode();
                 _info.CalibrationMode = GetCalibrationMode();
@@ -317,6 +319,8 @@ namespace mdaTool.pop
         {
             if (NextButton.Content as string == CultureHelper.Translate("BtnSave"))
             {
+                if (!DateTimeUpDownAutoCalibration.Value.HasValue)
+                    return;
                 _info.IsPowerOnChecked = false; 
                 _info.IsPowerOffChecked = false;
                 _info.CalibrationTime = DateTimeUpDownAutoCalibration.Value.Value;
@@ -459,14 +463,15 @@ namespace mdaTool.pop
                     TextBoxWeekNum.IsEnabled = false;
                     GridWeekDayCheckBox.IsEnabled = false;
                 }
+                TextBoxWeekNum_TextChanged(TextBoxWeekNum, null);
             }
         }
 
         private void TextBoxWeekNum_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Valid range is 1 to 99 weeks. The rule applies whatever the frequency, so an empty
-            // box from a non-Custom edit also disables the button.
-            var isValid = int.TryParse((sender as TextBox)?.Text, out var weekNum) && 1 <= weekNum && weekNum <= 99;
+            // Valid range is 1 to 99 weeks. The rule applies only to the Custom frequency.
+            var isValid = ComboBoxFrequency.SelectedValue?.ToString() != "Custom"
+                || (int.TryParse((sender as TextBox)?.Text, out var weekNum) && 1 <= weekNum && weekNum <= 99);
             NextButton.IsEnabled = isValid;
         }
 
