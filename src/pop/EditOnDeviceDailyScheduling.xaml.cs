@@ -83,12 +83,15 @@ namespace mdaTool.pop
 
         private void ButtonSave_Click(object sender, RoutedEventArgs e)
         {
+            // Nothing is saved while a ticked time is empty, because its Value is nullable.
+            if ((this.CheckBoxPowerOn.IsChecked == true && !this.DateTimeUpDownPowerOn.Value.HasValue) || (this.CheckBoxPowerOff.IsChecked == true && !this.DateTimeUpDownPowerOff.Value.HasValue))
+                return;
             this.ScheduleInfo.IsPowerOn = (bool)this.CheckBoxPowerOn.IsChecked;
             // An enabled time is stored as HH:mm, e.g. "07:30". A disabled one is stored as "n/a".
             this.ScheduleInfo.PowerOn = this.ScheduleInfo.IsPowerOn ? DateTime.Parse(this.DateTimeUpDownPowerOn.Value.ToString()).ToString("HH:mm") : "n/a";
             this.ScheduleInfo.IsPowerOff = (bool)this.CheckBoxPowerOff.IsChecked;
             this.ScheduleInfo.PowerOff = this.ScheduleInfo.IsPowerOff ? DateTime.Parse(this.DateTimeUpDownPowerOff.Value.ToString()).ToString("HH:mm") : "n/a";
-            this.ScheduleInfo.InputSource = this.ComboBoxInputSource.SelectedValue.ToString();
+            this.ScheduleInfo.InputSource = this.ComboBoxInputSource.SelectedValue?.ToString() ?? this.ScheduleInfo.InputSource;
             // The ComboBoxItem name is stored, e.g. "Weekday". For Custom_day it is replaced below
             // by a day list.
             this.ScheduleInfo.Frequence = (this.ComboBoxRepeat.SelectedItem as ComboBoxItem).Name;
