@@ -71,7 +71,7 @@ namespace mdaTool.pop
 				}
 
 				// With no qualifying address the combo is empty and setting index 0 has no item to
-				// select; the Network scan would then index _ipList out of range.
+				// select; the Network scan then has no adapter address to use.
 				ComboBoxNetwork.SelectedIndex = 0;
 			}
 			catch (NetworkInformationException ex)
@@ -147,6 +147,11 @@ namespace mdaTool.pop
 					CultureHelper.Translate("This_operation_requires_internet_connection") + ".\n\n" + CultureHelper.Translate("Please_check_your_network_condition_and_try_again") + ".");
 				no_internet.Show();
 
+				return;
+			}
+
+			if (Network_RadioButton.IsChecked.GetValueOrDefault() && ComboBoxNetwork.SelectedIndex < 0)
+			{
 				return;
 			}
 
