@@ -76,7 +76,7 @@ namespace mdaTool.pop
                 });
                 _timer.Start();
 
-                NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler((s, eventArgs) =>
+                var networkHandler = new NetworkAvailabilityChangedEventHandler((s, eventArgs) =>
                 {
                     if (!eventArgs.IsAvailable)
                     {
@@ -88,6 +88,7 @@ namespace mdaTool.pop
                         }));
                     }
                 });
+                NetworkChange.NetworkAvailabilityChanged += networkHandler;
 
                 var decodedLink = HttpUtility.UrlDecode(_updatedLink);
                 var resultString = await webClient.DownloadFileTaskAsync(new Uri(decodedLink), _downloadPath).ContinueWith(task =>
@@ -98,6 +99,7 @@ namespace mdaTool.pop
                     }
                     return "DownloadIsCanceled";
                 });
+                NetworkChange.NetworkAvailabilityChanged -= networkHandler;
 
                 if (resultString == null)
                 {
