@@ -112,8 +112,8 @@ namespace mdaTool.pop
         }
 
         /// <summary>
-        /// Accept is disabled only when both Power On and Standby are unchecked; checking either
-        /// one re-enables it.
+        /// Accept is disabled when both Power On and Standby are unchecked; checking either
+        /// one re-enables it while the week number is valid.
         /// </summary>
         private void CheckBoxPowerOn_Click(object sender, RoutedEventArgs e)
         {
@@ -125,7 +125,8 @@ namespace mdaTool.pop
             }
             else
             {
-                ButtonAccept.IsEnabled = true;
+                int weekNum;
+                ButtonAccept.IsEnabled = int.TryParse(TextBoxWeekNum.Text, out weekNum) && weekNum >= 1 && weekNum <= 99;
             }
         }
 
@@ -139,7 +140,8 @@ namespace mdaTool.pop
             }
             else
             {
-                ButtonAccept.IsEnabled = true;
+                int weekNum;
+                ButtonAccept.IsEnabled = int.TryParse(TextBoxWeekNum.Text, out weekNum) && weekNum >= 1 && weekNum <= 99;
             }
         }
 
@@ -214,10 +216,12 @@ namespace mdaTool.pop
 
         /// <summary>
         /// int.Parse depends on Accept being enabled only while the week number is 1..99.
-        /// DateTimeUpDown values are read with .Value, so neither may be null here.
+        /// Nothing is accepted while a time picker is empty, because its Value is nullable.
         /// </summary>
         private void ButtonAccept_Click(object sender, RoutedEventArgs e)
         {
+            if (!DateTimeUpDownPowerOn.Value.HasValue || !DateTimeUpDownPowerOff.Value.HasValue)
+                return;
             _info.IsPowerOnChecked = CheckBoxPowerOn.IsChecked.Value;
             _info.PowerOnTime = DateTimeUpDownPowerOn.Value.Value;
             _info.IsPowerOffChecked = CheckBoxPowerOff.IsChecked.Value;
