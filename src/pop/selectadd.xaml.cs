@@ -69,6 +69,7 @@ namespace mdaTool.pop
                             {
                                 dialog2.Close();
                             }
+                            ShowDialog();
                         }
                         else
                         {
