@@ -18,7 +18,7 @@ namespace mdaTool
         #region Paths and files
         /// <summary>
         /// Per-user data folder. It ends in a backslash because callers append file and folder
-        /// names to it directly. tool3.cs LoadJson reads the json folders from the same place.
+        /// names to it directly. MdaCommand.cs LoadJson reads the json folders from the same place.
         /// </summary>
         public static string MdaFolderPath
         {
