@@ -18,12 +18,12 @@ namespace mdaTool
         // Replies are 8-bit text: one char per byte, so chars compare with the frame bytes.
         private static readonly Encoding Latin1 = Encoding.Latin1;
 
-        public static async Task<string> SendCommand(string ip, byte[] command, int port = 4660)
+        public static async Task<string> SendCommand(string ip, byte[] command, int port = IPPort.TCP_ASCII)
         {
             return Latin1.GetString(await Send(ip, command, port));
         }
 
-        public static async Task<string> SendCommand(string ip, string command, int port = 8000)
+        public static async Task<string> SendCommand(string ip, string command, int port = IPPort.TCP_CR)
         {
             return Latin1.GetString(await Send(ip, Latin1.GetBytes(command), port));
         }
@@ -31,7 +31,7 @@ namespace mdaTool
         /// <summary>
         /// The raw reply; an empty array when the device cannot be reached or does not answer in time.
         /// </summary>
-        public static async Task<byte[]> Send(string ip, byte[] command, int port = 4660)
+        public static async Task<byte[]> Send(string ip, byte[] command, int port = IPPort.TCP_ASCII)
         {
             try
             {

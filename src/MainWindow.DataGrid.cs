@@ -203,11 +203,11 @@ namespace mdaTool
                                         // The device clock is read field by field over port 4660.
                                         // Each is a separate round trip, and all five are awaited
                                         // in order.
-                                        year = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Year", schedule.DeviceIP, 4660);
-                                        month = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Month", schedule.DeviceIP, 4660);
-                                        day = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Day", schedule.DeviceIP, 4660);
-                                        hour = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Hour", schedule.DeviceIP, 4660);
-                                        minute = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Minute", schedule.DeviceIP, 4660);
+                                        year = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Year", schedule.DeviceIP, IPPort.TCP_ASCII);
+                                        month = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Month", schedule.DeviceIP, IPPort.TCP_ASCII);
+                                        day = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Day", schedule.DeviceIP, IPPort.TCP_ASCII);
+                                        hour = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Hour", schedule.DeviceIP, IPPort.TCP_ASCII);
+                                        minute = await MdaCommand.Instance.GetCommand(schedule.DeviceModel, "RTC Minute", schedule.DeviceIP, IPPort.TCP_ASCII);
                                         schedule.UpdateDateTime(year, month, day, hour, minute);
 
                                         for (int rtcNo = 1; rtcNo <= schedule.ScheduleItemCount; rtcNo++)

@@ -740,7 +740,7 @@ namespace mdaTool
         private async Task<string> ReadErrorWarning(MDATreeNode node, CancellationTokenSource tokenSource)
         {
             string led = Util.IsProjector(node.deviceType)
-                ? await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_LEDSTATUS_CMD, node.IPAddress, "", tokenSource, 8000)
+                ? await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_LEDSTATUS_CMD, node.IPAddress, "", tokenSource, IPPort.TCP_CR)
                 : "";
             return led == "" ? "N/A" : parseLED(led);
         }
@@ -815,13 +815,13 @@ namespace mdaTool
                                     {
                                         // The SynchronizationContext is removed while .Result
                                         // blocks. This stops the awaited read from resuming on the
-                                        // blocked UI thread and deadlocking. The read waits up to
-                                        // 8000 ms for each combo device.
+                                        // blocked UI thread and deadlocking. Each combo device is
+                                        // read on port 8000.
                                         var syncContext = SynchronizationContext.Current;
                                         SynchronizationContext.SetSynchronizationContext(null);
                                         string deviceType = MdaCommand.Instance.AyncReadByCommand(
                                             Util.ZALLARO_PROJECTOR_SUBTYPE_CMD, ((MDATreeNode)node.Tag).IPAddress, "",
-                                            null, 8000).Result;
+                                            null, IPPort.TCP_CR).Result;
                                         SynchronizationContext.SetSynchronizationContext(syncContext);
                                         if(deviceType == "ANDROID")
                                         {

@@ -412,7 +412,7 @@ namespace mdaTool {
 
         private static int LengthOfBlockItem = 10;
 
-        public async Task<string> SetCommand(string modelName, string funcName, string discreteName, string ip, string operation_name = "" , string value = "", int port = 4660) {
+        public async Task<string> SetCommand(string modelName, string funcName, string discreteName, string ip, string operation_name = "" , string value = "", int port = IPPort.TCP_ASCII) {
             string setCommand = "";
             string writeParam = "";
 
@@ -499,7 +499,7 @@ namespace mdaTool {
         /// Same layout as SetCommand, but the code and parameter come straight from the caller with
         /// no JSON lookup or logging. The parameter must be at most three characters.
         /// </summary>
-        public async Task SetValueByCommand(string command, string param, string ip, int port = 4660) {
+        public async Task SetValueByCommand(string command, string param, string ip, int port = IPPort.TCP_ASCII) {
             byte[] Command2 = new byte[9] { 0x38, 0x30, 0x31, 0x73, 0x00, 0x30, 0x30, 0x30, 0x0D };
             byte tempByte = Convert.ToByte(Convert.ToInt32(command, 16));
             Command2[4] = tempByte;
@@ -511,7 +511,7 @@ namespace mdaTool {
             await Communication.SendCommand(ip, Command2, port);
         }
 
-        public async Task<string> GetCommand(string modelName, string funcName, string ip, int port = 4660) {
+        public async Task<string> GetCommand(string modelName, string funcName, string ip, int port = IPPort.TCP_ASCII) {
             string getCommand = "";
             bool inFunction = false;
             byte[] Command1 = new byte[9] { 0x38, 0x30, 0x31, 0x67, 0x00, 0x30, 0x30, 0x30, 0x0D };
@@ -548,7 +548,7 @@ namespace mdaTool {
             }
         }
 
-        public async Task<string> GetCommandWithLength(string modelName, string funcName, string ip, int len = 10, int port = 4660) {
+        public async Task<string> GetCommandWithLength(string modelName, string funcName, string ip, int len = 10, int port = IPPort.TCP_ASCII) {
             string getCommand = "";
             bool inFunction = false;
             // This variant uses an 11-byte template and never sends a log entry. The len argument
@@ -582,7 +582,7 @@ namespace mdaTool {
             }
         }
 
-        public async Task<string> GetValueByCommand(string command, string ip, int port = 4660) {
+        public async Task<string> GetValueByCommand(string command, string ip, int port = IPPort.TCP_ASCII) {
             // Same nine-byte get template as GetCommand. The command must be a hex string that
             // fits in one byte.
             byte[] command1 = new byte[9] { 0x38, 0x30, 0x31, 0x67, 0x00, 0x30, 0x30, 0x30, 0x0D };
@@ -594,14 +594,14 @@ namespace mdaTool {
         }
 
 
-        public async Task<string> GetOnOffByCommand(string modelName, string funcName, string ip, int port = 4660) {
+        public async Task<string> GetOnOffByCommand(string modelName, string funcName, string ip, int port = IPPort.TCP_ASCII) {
             string item = await GetCommand(modelName, funcName, ip, port);
             // "001" and "003" both mean On. Any other reply, including "" and "-1", is reported as
             // Off.
             CommandLog(ip, funcName, item == "001" || item == "003" ? "On" : "Off");
             return item == "001" || item == "003" ? "On" : "Off"; 
         }
-        public async Task<string> GetEnableDisableByCommand(string modelName, string funcName, string ip, int port = 4660) {
+        public async Task<string> GetEnableDisableByCommand(string modelName, string funcName, string ip, int port = IPPort.TCP_ASCII) {
             string item = await GetCommand(modelName, funcName, ip, port);
             // The mapping is the inverse of GetOnOffByCommand: "001" and "003" mean the feature is
             // Off.
@@ -609,7 +609,7 @@ namespace mdaTool {
             return item == "001" || item == "003" ? "Off" : "On";
         }
 
-        public async Task<string> GetValueByCommand(string modelName, string funcName, string ip, int port = 4660) {
+        public async Task<string> GetValueByCommand(string modelName, string funcName, string ip, int port = IPPort.TCP_ASCII) {
             try {
                 // Any failure, including a missing function ("-1" still parses) or a non-numeric
                 // reply, is reported as "N/A". int.Parse also strips leading zeros, so "050"
@@ -623,7 +623,7 @@ namespace mdaTool {
             }
         }
 
-        public async Task<string> GetValueByCommand(string modelName, string funcName, string ip, int len,  int port = 4660) {
+        public async Task<string> GetValueByCommand(string modelName, string funcName, string ip, int len,  int port = IPPort.TCP_ASCII) {
             try {
                 int item = int.Parse(await GetCommandWithLength(modelName, funcName, ip, len, port));
                 CommandLog(ip, funcName, item.ToString());
@@ -634,7 +634,7 @@ namespace mdaTool {
             }
         }
 
-        public async Task<string> GetdiscreteNameByCommand(string modelName, string funcName, string ip, int port = 4660) {
+        public async Task<string> GetdiscreteNameByCommand(string modelName, string funcName, string ip, int port = IPPort.TCP_ASCII) {
             string value = await GetCommand(modelName, funcName, ip, port);
             string discreteName = "";
             try {
@@ -669,7 +669,7 @@ namespace mdaTool {
 
 
 
-        public async Task<string> GetAspectRatioByCommand(string modelName, string funcName, string ip, string source, int port = 4660) {
+        public async Task<string> GetAspectRatioByCommand(string modelName, string funcName, string ip, string source, int port = IPPort.TCP_ASCII) {
 
             string aspectRatio = "N/A";
             string value = await GetCommand(modelName, funcName, ip, port);
@@ -708,7 +708,7 @@ namespace mdaTool {
         }
 
 
-        public async Task<string> GetPictureModeByCommand(string modelName, string funcName, string ip, string source, int port = 4660) {
+        public async Task<string> GetPictureModeByCommand(string modelName, string funcName, string ip, string source, int port = IPPort.TCP_ASCII) {
 
             string item = await GetCommand(modelName, funcName, ip, port);
             // Throws if the read failed. GetCommand returns "" for a missing JSON and "-1" for an
@@ -776,7 +776,7 @@ namespace mdaTool {
             // bytes stay zero for a read.
             byte[] Command = new byte[15] { 0x3E, 0x30, 0x31, 0x67, 0xE0, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x0D };
             Command[5] = timerSetting;
-            byte[] response = await Communication.Send(ip, Command, 4660);
+            byte[] response = await Communication.Send(ip, Command, IPPort.TCP_ASCII);
             return response;
         }
 
@@ -884,10 +884,10 @@ namespace mdaTool {
             return value == "001" ? "On" : (value == "000" ? "Off" : "N/A");
         }
 
-        public async Task<string> AsyncReadMACAddress(byte[] command, string ip, int port = 4660) {
+        public async Task<string> AsyncReadMACAddress(byte[] command, string ip, int port = IPPort.TCP_ASCII) {
             string mac = "";
             // The port parameter is not passed on here, so the Communication default port is used.
-            byte[] response = await Communication.Send(ip, command, 4660);
+            byte[] response = await Communication.Send(ip, command, IPPort.TCP_ASCII);
             byte[] mac_bytes = new byte[6];
             for (int i = 0; i < mac_bytes.Length; i++) {
                 // The MAC address is read from reply bytes 6..11, so the reply must be at least 12
@@ -899,9 +899,9 @@ namespace mdaTool {
             return mac;
         }
 
-        public async Task<string> AsyncReadNetworkSettings(byte[] command, string ip, int port = 4660) {
+        public async Task<string> AsyncReadNetworkSettings(byte[] command, string ip, int port = IPPort.TCP_ASCII) {
             string ip4addr = "";
-            byte[] response = await Communication.Send(ip, command, 4660);
+            byte[] response = await Communication.Send(ip, command, IPPort.TCP_ASCII);
             byte[] ipConvert = new byte[4];
             for (int i = 0; i < ipConvert.Length; i++) {
                 ipConvert[i] = response[i + 6];
@@ -1037,7 +1037,7 @@ namespace mdaTool {
 
         }
 
-        public async Task AyncSend(string modelName, string funcName, string discreteName, string ip, int port = 8000) {
+        public async Task AyncSend(string modelName, string funcName, string discreteName, string ip, int port = IPPort.TCP_CR) {
             string response = funcName;
             string RS232Command = "";
             string command = "";
@@ -1070,7 +1070,7 @@ namespace mdaTool {
             }
         }
 
-        public async Task AyncSendOperation(string modelName, string funcName, string operationName, string ip, int port = 8000) {
+        public async Task AyncSendOperation(string modelName, string funcName, string operationName, string ip, int port = IPPort.TCP_CR) {
             string response = funcName;
             string RS232Command = "";
             string command = "";
@@ -1098,7 +1098,7 @@ namespace mdaTool {
             }
         }
 
-        public async Task<string> AyncReadByFunc(string model, string ip, string func, string origin = "", System.Threading.CancellationTokenSource tokenSource = null, int port = 8000) {
+        public async Task<string> AyncReadByFunc(string model, string ip, string func, string origin = "", System.Threading.CancellationTokenSource tokenSource = null, int port = IPPort.TCP_CR) {
             if(tokenSource != null) {
                 tokenSource.Token.ThrowIfCancellationRequested();
             }
@@ -1163,7 +1163,7 @@ namespace mdaTool {
             return CommandParse;
         }
 
-        public async Task<string> AsyncReadByCommandWithRetry(int retry, int interval, string command, string ip, string origin = "", System.Threading.CancellationTokenSource tokenSource = null, int port = 8000)
+        public async Task<string> AsyncReadByCommandWithRetry(int retry, int interval, string command, string ip, string origin = "", System.Threading.CancellationTokenSource tokenSource = null, int port = IPPort.TCP_CR)
         {
             // Stops at the first reply that is neither empty nor a device error. When every
             // attempt fails, or retry is zero or less, origin is returned. The delay runs only
@@ -1192,7 +1192,7 @@ namespace mdaTool {
 
         }
 
-        public async Task<string> AyncReadByCommand(string command, string ip, string origin = "", System.Threading.CancellationTokenSource tokenSource = null, int port = 8000) {
+        public async Task<string> AyncReadByCommand(string command, string ip, string origin = "", System.Threading.CancellationTokenSource tokenSource = null, int port = IPPort.TCP_CR) {
 
             if (tokenSource != null) {
                 tokenSource.Token.ThrowIfCancellationRequested();
@@ -1215,7 +1215,7 @@ namespace mdaTool {
             return remoteCommand;
         }
 
-        public async Task<string> AyncReadByDirectCommand(string command, string ip, System.Threading.CancellationTokenSource tokenSource = null, int port = 8000) {
+        public async Task<string> AyncReadByDirectCommand(string command, string ip, System.Threading.CancellationTokenSource tokenSource = null, int port = IPPort.TCP_CR) {
             if (tokenSource != null) {
                 tokenSource.Token.ThrowIfCancellationRequested();
             }

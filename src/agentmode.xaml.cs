@@ -2096,8 +2096,8 @@ namespace mdaTool
                 string result = await
                 (targetNode.brandName == "ZallaRo" ?
                     (Util.IsProjector(targetNode.deviceType)
-                        ? new Func<Task<string>>(async () => await MdaCommand.Instance.AyncReadByDirectCommand(command, deviceIP, null, 8000))
-                        : new Func<Task<string>>(async () => await Communication.DirectSendCommand(deviceIP, command, 4660)))
+                        ? new Func<Task<string>>(async () => await MdaCommand.Instance.AyncReadByDirectCommand(command, deviceIP, null, IPPort.TCP_CR))
+                        : new Func<Task<string>>(async () => await Communication.DirectSendCommand(deviceIP, command, IPPort.TCP_ASCII)))
                     : new Func<Task<string>>(async () => await MdaCommand.Instance.PJLinkRead(command, deviceIP)))();
                 Util.Log($"[Cloud]DirectCommandAsync {command} - {(result.Substring(0, Math.Min(4, result.Length)) == "401+" ? "success" : "failed")}");
             }

@@ -370,8 +370,7 @@ namespace mdaTool.actionbar
                             else if (Util.IsProjector(device.DeviceType))
                             {
                                 // Projectors flagged for Wake-on-LAN get a magic packet instead of
-                                // a network command. The other path passes 8000 as the last
-                                // argument.
+                                // a network command. The other path sends on port 8000.
                                 if(device.WakeOnLAN == true)
                                 {
                                     await Communication.WakeOnLAN(device.MacAddress, device.IP);
@@ -380,7 +379,7 @@ namespace mdaTool.actionbar
                                 }
                                 else
                                 {
-                                    await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, 8000);
+                                    await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, IPPort.TCP_CR);
                                 }
                             }
                             else //為了 old panel新增函式
@@ -397,7 +396,7 @@ namespace mdaTool.actionbar
                                     PingReply reply = await pingSender.SendPingAsync(device.IP, 1500);
                                     if (reply.Status == IPStatus.Success)
                                     {
-                                        await MdaCommand.Instance.SetCommand(device.Model, "power", "ON", device.IP,"","",4660);
+                                        await MdaCommand.Instance.SetCommand(device.Model, "power", "ON", device.IP,"","",IPPort.TCP_ASCII);
                                     }
                                     else
                                     {
@@ -459,8 +458,8 @@ namespace mdaTool.actionbar
                             }
                             else if (Util.IsProjector(device.DeviceType))
                             {
-                                // Projectors get the same extra 8000 argument as in power-on.
-                                await MdaCommand.Instance.AyncSend(device.Model, "Power", "Off", device.IP, 8000);
+                                // Projectors are sent to on port 8000, as in power-on.
+                                await MdaCommand.Instance.AyncSend(device.Model, "Power", "Off", device.IP, IPPort.TCP_CR);
                             }
                             else if (Util.IsWPS(device.DeviceType))
                             {
@@ -471,7 +470,7 @@ namespace mdaTool.actionbar
                                 //就是照BenQ命令打 Off command
                                 try
                                 {
-                                    await MdaCommand.Instance.SetCommand(device.Model, "power", "OFF", device.IP, "", "", 4660);
+                                    await MdaCommand.Instance.SetCommand(device.Model, "power", "OFF", device.IP, "", "", IPPort.TCP_ASCII);
                                 }
                                 catch
                                 {

@@ -488,7 +488,7 @@ namespace mdaTool.actionbar
                 {
                     if (Util.IsWPS(device.DeviceType))
                     {
-                        await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, 5888);
+                        await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, IPPort.UDP_WPS);
                     }
                     else if (Util.IsProjector(device.DeviceType))
                     {
@@ -501,7 +501,7 @@ namespace mdaTool.actionbar
                         }
                         else
                         {
-                            await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, 8000);
+                            await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, IPPort.TCP_CR);
                         }
                     }
                     else if (Util.IsLCD(device.DeviceType))
@@ -522,7 +522,7 @@ namespace mdaTool.actionbar
                             PingReply reply = await pingSender.SendPingAsync(device.IP, 1500);
                             if (reply.Status == IPStatus.Success)
                             {
-                                await MdaCommand.Instance.SetCommand(device.Model, "power", "ON", device.IP, string.Empty, string.Empty, 4660);
+                                await MdaCommand.Instance.SetCommand(device.Model, "power", "ON", device.IP, string.Empty, string.Empty, IPPort.TCP_ASCII);
                             }
                             else
                             {
@@ -560,11 +560,11 @@ namespace mdaTool.actionbar
                 {
                     if (Util.IsProjector(device.DeviceType))
                     {
-                        await MdaCommand.Instance.AyncSend(device.Model, "Power", "Off", device.IP, 8000);
+                        await MdaCommand.Instance.AyncSend(device.Model, "Power", "Off", device.IP, IPPort.TCP_CR);
                     }
                     else if (Util.IsWPS(device.DeviceType))
                     {
-                        await MdaCommand.Instance.AyncSend(device.Model, "Power", "Off", device.IP, 5888);
+                        await MdaCommand.Instance.AyncSend(device.Model, "Power", "Off", device.IP, IPPort.UDP_WPS);
                     }
                     else if (Util.IsLCD(device.DeviceType))
                     {
@@ -574,7 +574,7 @@ namespace mdaTool.actionbar
                     {
                         try
                         {
-                            await MdaCommand.Instance.SetCommand(device.Model, "power", "OFF", device.IP, string.Empty, string.Empty, 4660);
+                            await MdaCommand.Instance.SetCommand(device.Model, "power", "OFF", device.IP, string.Empty, string.Empty, IPPort.TCP_ASCII);
                         }
                         catch
                         {
@@ -609,7 +609,7 @@ namespace mdaTool.actionbar
                 {
                     if (device.Brand == "ZallaRo" && Util.IsMonitor(device.DeviceType))
                     {
-                        await Communication.SendCommand(device.IP, Util.ZALLARO_MONITOR_SHUTDOWN, 4660);
+                        await Communication.SendCommand(device.IP, Util.ZALLARO_MONITOR_SHUTDOWN, IPPort.TCP_ASCII);
                     }
                 }
             }
@@ -628,13 +628,13 @@ namespace mdaTool.actionbar
                 {
                     if (Util.IsProjector(device.DeviceType))
                     {
-                        await MdaCommand.Instance.AyncSend(device.Model, "Blank", "On", device.IP, 8000);
+                        await MdaCommand.Instance.AyncSend(device.Model, "Blank", "On", device.IP, IPPort.TCP_CR);
                     }
                     else
                     {
                         try
                         {
-                            await MdaCommand.Instance.SetCommand(device.Model, "power", "OFF", device.IP, string.Empty, string.Empty, 4660);
+                            await MdaCommand.Instance.SetCommand(device.Model, "power", "OFF", device.IP, string.Empty, string.Empty, IPPort.TCP_ASCII);
                         }
                         catch
                         {
@@ -654,13 +654,13 @@ namespace mdaTool.actionbar
                 {
                     if (Util.IsProjector(device.DeviceType))
                     {
-                        await MdaCommand.Instance.AyncSend(device.Model, "Blank", "Off", device.IP, 8000);
+                        await MdaCommand.Instance.AyncSend(device.Model, "Blank", "Off", device.IP, IPPort.TCP_CR);
                     }
                     else
                     {
                         try
                         {
-                            await MdaCommand.Instance.SetCommand(device.Model, "power", "ON", device.IP, string.Empty, string.Empty, 4660);
+                            await MdaCommand.Instance.SetCommand(device.Model, "power", "ON", device.IP, string.Empty, string.Empty, IPPort.TCP_ASCII);
                         }
                         catch
                         {
@@ -681,19 +681,19 @@ namespace mdaTool.actionbar
                 {
                     if (Util.IsProjector(device.DeviceType))
                     {
-                        await MdaCommand.Instance.AyncSend(device.Model, "Mute", "On", device.IP, 8000);
+                        await MdaCommand.Instance.AyncSend(device.Model, "Mute", "On", device.IP, IPPort.TCP_CR);
                     }
                     else
                     {
                         // The current mute state is read first. ON is sent only if the cached
                         // device.Mute or the state just read says it is off. Either source is
                         // enough, so a stale cache can still trigger the send.
-                        string volume = await MdaCommand.Instance.GetOnOffByCommand(device.Model, "Mute", device.IP, 4660);
+                        string volume = await MdaCommand.Instance.GetOnOffByCommand(device.Model, "Mute", device.IP, IPPort.TCP_ASCII);
                         if (string.Compare(device.Mute, "OFF", true) == 0 || string.Compare(volume, "Off", true) == 0)
                         {
                             try
                             {
-                                await MdaCommand.Instance.SetCommand(device.Model, "Mute", "ON", device.IP, string.Empty, string.Empty, 4660);
+                                await MdaCommand.Instance.SetCommand(device.Model, "Mute", "ON", device.IP, string.Empty, string.Empty, IPPort.TCP_ASCII);
                             }
                             catch
                             {
@@ -722,16 +722,16 @@ namespace mdaTool.actionbar
                 {
                     if (Util.IsProjector(device.DeviceType))
                     {
-                        await MdaCommand.Instance.AyncSend(device.Model, "Mute", "Off", device.IP, 8000);
+                        await MdaCommand.Instance.AyncSend(device.Model, "Mute", "Off", device.IP, IPPort.TCP_CR);
                     }
                     else
                     {
-                        string volume = await MdaCommand.Instance.GetOnOffByCommand(device.Model, "Mute", device.IP, 4660);
+                        string volume = await MdaCommand.Instance.GetOnOffByCommand(device.Model, "Mute", device.IP, IPPort.TCP_ASCII);
                         if (string.Compare(device.Mute, "ON", true) == 0 || string.Compare(volume, "On", true) == 0)
                         {
                             try
                             {
-                                await MdaCommand.Instance.SetCommand(device.Model, "Mute", "OFF", device.IP, string.Empty, string.Empty, 4660);
+                                await MdaCommand.Instance.SetCommand(device.Model, "Mute", "OFF", device.IP, string.Empty, string.Empty, IPPort.TCP_ASCII);
                             }
                             catch
                             {
@@ -747,14 +747,14 @@ namespace mdaTool.actionbar
                         string volumeValue;
                         if (Util.IsProjector(device.DeviceType))
                         {
-                            volumeValue = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Volume", string.Empty, null, 8000);
+                            volumeValue = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Volume", string.Empty, null, IPPort.TCP_CR);
                             Label_Control_Volume_Value.Content = volumeValue;
                         }                       
                         else
                         {
                             try
                             {
-                                volumeValue = await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, 4660);
+                                volumeValue = await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, IPPort.TCP_ASCII);
                                 Label_Control_Volume_Value.Content = volumeValue;
                             }
                             catch
@@ -777,7 +777,7 @@ namespace mdaTool.actionbar
             Util.MainWindow.RestartDaemon();
             foreach (MainWindow.DeviceInformation device in _deviceList)
             {
-                await MdaCommand.Instance.AyncSend(device.Model, "Network standby", "On", device.IP, 8000);
+                await MdaCommand.Instance.AyncSend(device.Model, "Network standby", "On", device.IP, IPPort.TCP_CR);
             }
         }
 
@@ -786,7 +786,7 @@ namespace mdaTool.actionbar
             Util.MainWindow.RestartDaemon();
             foreach (MainWindow.DeviceInformation device in _deviceList)
             {
-                await MdaCommand.Instance.AyncSend(device.Model, "Network standby", "Off", device.IP, 8000);
+                await MdaCommand.Instance.AyncSend(device.Model, "Network standby", "Off", device.IP, IPPort.TCP_CR);
             }
         }
 
@@ -795,7 +795,7 @@ namespace mdaTool.actionbar
             Util.MainWindow.RestartDaemon();
             foreach (MainWindow.DeviceInformation device in _deviceList)
             {
-                await MdaCommand.Instance.AyncSend(device.Model, "Monitor Out", "On", device.IP, 8000);
+                await MdaCommand.Instance.AyncSend(device.Model, "Monitor Out", "On", device.IP, IPPort.TCP_CR);
             }
         }
 
@@ -804,7 +804,7 @@ namespace mdaTool.actionbar
             Util.MainWindow.RestartDaemon();
             foreach (MainWindow.DeviceInformation device in _deviceList)
             {
-                await MdaCommand.Instance.AyncSend(device.Model, "Monitor Out", "Off", device.IP, 8000);
+                await MdaCommand.Instance.AyncSend(device.Model, "Monitor Out", "Off", device.IP, IPPort.TCP_CR);
             }
         }
 
@@ -817,11 +817,11 @@ namespace mdaTool.actionbar
                 // nor projector are skipped.
                 if (Util.IsMonitor(device.DeviceType))
                 {
-                    await Communication.SendCommand(device.IP, Util.ZALLARO_MONITOR_WOL_ON, 4660);
+                    await Communication.SendCommand(device.IP, Util.ZALLARO_MONITOR_WOL_ON, IPPort.TCP_ASCII);
                 }
                 else if (Util.IsProjector(device.DeviceType))
                 {
-                    await MdaCommand.Instance.AyncSend(device.Model, "Wake On LAN", "On", device.IP, 8000);
+                    await MdaCommand.Instance.AyncSend(device.Model, "Wake On LAN", "On", device.IP, IPPort.TCP_CR);
                 }
             }
         }
@@ -833,11 +833,11 @@ namespace mdaTool.actionbar
             {
                 if (Util.IsMonitor(device.DeviceType))
                 {
-                    await Communication.SendCommand(device.IP, Util.ZALLARO_MONITOR_WOL_OFF, 4660);
+                    await Communication.SendCommand(device.IP, Util.ZALLARO_MONITOR_WOL_OFF, IPPort.TCP_ASCII);
                 }
                 else if (Util.IsProjector(device.DeviceType))
                 {
-                    await MdaCommand.Instance.AyncSend(device.Model, "Wake On LAN", "Off", device.IP, 8000);
+                    await MdaCommand.Instance.AyncSend(device.Model, "Wake On LAN", "Off", device.IP, IPPort.TCP_CR);
                 }
             }
         }
@@ -853,8 +853,8 @@ namespace mdaTool.actionbar
             {
                 if (Util.IsProjector(device.DeviceType))
                 {
-                    await MdaCommand.Instance.AyncSendOperation(device.Model, "Brightness", "del", device.IP, 8000);
-                    string brightness = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Brightness", string.Empty, null, 8000);
+                    await MdaCommand.Instance.AyncSendOperation(device.Model, "Brightness", "del", device.IP, IPPort.TCP_CR);
+                    string brightness = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Brightness", string.Empty, null, IPPort.TCP_CR);
                     // An empty read leaves the previous label value in place.
                     if (brightness != string.Empty)
                     {
@@ -868,11 +868,11 @@ namespace mdaTool.actionbar
                         // int.Parse throws on an empty or non-numeric reply. The catch below
                         // silently skips that device. For example, a reply of "50" is sent back as
                         // "49" with the "del" operation.
-                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Backlight", device.IP, 4660)) - 1;
+                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Backlight", device.IP, IPPort.TCP_ASCII)) - 1;
                         string value = curValue.ToString();
                         
-                        await MdaCommand.Instance.SetCommand(device.Model, "Backlight", string.Empty, device.IP, "del", value, 4660);
-                        string brightness = await MdaCommand.Instance.GetValueByCommand(device.Model, "Backlight", device.IP, 4660);
+                        await MdaCommand.Instance.SetCommand(device.Model, "Backlight", string.Empty, device.IP, "del", value, IPPort.TCP_ASCII);
+                        string brightness = await MdaCommand.Instance.GetValueByCommand(device.Model, "Backlight", device.IP, IPPort.TCP_ASCII);
                         if (brightness != string.Empty)
                         {
                             Label_Control_Brightness_Value.Content = brightness;
@@ -893,8 +893,8 @@ namespace mdaTool.actionbar
             {
                 if (Util.IsProjector(device.DeviceType))
                 {
-                    await MdaCommand.Instance.AyncSendOperation(device.Model, "Brightness", "add", device.IP, 8000);
-                    string brightness = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Brightness", string.Empty, null, 8000);
+                    await MdaCommand.Instance.AyncSendOperation(device.Model, "Brightness", "add", device.IP, IPPort.TCP_CR);
+                    string brightness = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Brightness", string.Empty, null, IPPort.TCP_CR);
                     if (brightness != string.Empty)
                     {
                         Label_Control_Brightness_Value.Content = brightness;
@@ -906,11 +906,11 @@ namespace mdaTool.actionbar
                     {
                         // For example, "50" is sent as "51" with "add". No range is checked here;
                         // the device decides the limits.
-                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Backlight", device.IP, 4660)) + 1;
+                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Backlight", device.IP, IPPort.TCP_ASCII)) + 1;
                         string value = curValue.ToString();
 
-                        await MdaCommand.Instance.SetCommand(device.Model, "Backlight", string.Empty, device.IP, "add", value, 4660);
-                        string brightness = await MdaCommand.Instance.GetValueByCommand(device.Model, "Backlight", device.IP, 4660);
+                        await MdaCommand.Instance.SetCommand(device.Model, "Backlight", string.Empty, device.IP, "add", value, IPPort.TCP_ASCII);
+                        string brightness = await MdaCommand.Instance.GetValueByCommand(device.Model, "Backlight", device.IP, IPPort.TCP_ASCII);
                         if (brightness != string.Empty)
                         {
                             Label_Control_Brightness_Value.Content = brightness;
@@ -931,8 +931,8 @@ namespace mdaTool.actionbar
             {
                 if (Util.IsProjector(device.DeviceType))
                 {
-                    await MdaCommand.Instance.AyncSendOperation(device.Model, "Volume", "del", device.IP, 8000);
-                    string volume = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Volume", string.Empty, null, 8000);
+                    await MdaCommand.Instance.AyncSendOperation(device.Model, "Volume", "del", device.IP, IPPort.TCP_CR);
+                    string volume = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Volume", string.Empty, null, IPPort.TCP_CR);
                     if (volume != string.Empty)
                     {
                         Label_Control_Volume_Value.Content = volume;
@@ -944,11 +944,11 @@ namespace mdaTool.actionbar
                     {
                         // Same read, step and read-back pattern as backlight. A parse failure
                         // skips the device silently.
-                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, 4660)) - 1;
+                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, IPPort.TCP_ASCII)) - 1;
                         string value = curValue.ToString();
 
-                        await MdaCommand.Instance.SetCommand(device.Model, "Volume", string.Empty, device.IP, "del", value, 4660);
-                        string volume = await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, 4660);
+                        await MdaCommand.Instance.SetCommand(device.Model, "Volume", string.Empty, device.IP, "del", value, IPPort.TCP_ASCII);
+                        string volume = await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, IPPort.TCP_ASCII);
                         if (volume != string.Empty)
                         {
                             Label_Control_Volume_Value.Content = volume;
@@ -969,8 +969,8 @@ namespace mdaTool.actionbar
             {
                 if (Util.IsProjector(device.DeviceType))
                 {
-                    await MdaCommand.Instance.AyncSendOperation(device.Model, "Volume", "add", device.IP, 8000);
-                    string volume = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Volume", string.Empty, null, 8000);
+                    await MdaCommand.Instance.AyncSendOperation(device.Model, "Volume", "add", device.IP, IPPort.TCP_CR);
+                    string volume = await MdaCommand.Instance.AyncReadByFunc(device.Model, device.IP, "Volume", string.Empty, null, IPPort.TCP_CR);
                     if (volume != string.Empty)
                     {
                         Label_Control_Volume_Value.Content = volume;
@@ -980,11 +980,11 @@ namespace mdaTool.actionbar
                 {
                     try
                     {
-                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, 4660)) + 1;
+                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, IPPort.TCP_ASCII)) + 1;
                         string value = curValue.ToString();
 
-                        await MdaCommand.Instance.SetCommand(device.Model, "Volume", string.Empty, device.IP, "add", value, 4660);
-                        string volume = await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, 4660);
+                        await MdaCommand.Instance.SetCommand(device.Model, "Volume", string.Empty, device.IP, "add", value, IPPort.TCP_ASCII);
+                        string volume = await MdaCommand.Instance.GetValueByCommand(device.Model, "Volume", device.IP, IPPort.TCP_ASCII);
                         if (volume != string.Empty)
                         {
                             Label_Control_Volume_Value.Content = volume;
@@ -1013,11 +1013,11 @@ namespace mdaTool.actionbar
                 {
                     try
                     {
-                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "brightness", device.IP, 4660)) - 1;
+                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "brightness", device.IP, IPPort.TCP_ASCII)) - 1;
                         string value = curValue.ToString();
 
-                        await MdaCommand.Instance.SetCommand(device.Model, "brightness", string.Empty, device.IP, "set", value, 4660);
-                        string brightness = await MdaCommand.Instance.GetValueByCommand(device.Model, "brightness", device.IP, 4660);
+                        await MdaCommand.Instance.SetCommand(device.Model, "brightness", string.Empty, device.IP, "set", value, IPPort.TCP_ASCII);
+                        string brightness = await MdaCommand.Instance.GetValueByCommand(device.Model, "brightness", device.IP, IPPort.TCP_ASCII);
                         // A reply of "-1" is treated as no value, so the label is not updated with
                         // it.
                         if (brightness != string.Empty && brightness != "-1")
@@ -1042,11 +1042,11 @@ namespace mdaTool.actionbar
                 {
                     try
                     {
-                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "brightness", device.IP, 4660)) + 1;
+                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "brightness", device.IP, IPPort.TCP_ASCII)) + 1;
                         string value = curValue.ToString();
 
-                        await MdaCommand.Instance.SetCommand(device.Model, "brightness", string.Empty, device.IP, "set", value, 4660);
-                        string brightness = await MdaCommand.Instance.GetValueByCommand(device.Model, "brightness", device.IP, 4660);
+                        await MdaCommand.Instance.SetCommand(device.Model, "brightness", string.Empty, device.IP, "set", value, IPPort.TCP_ASCII);
+                        string brightness = await MdaCommand.Instance.GetValueByCommand(device.Model, "brightness", device.IP, IPPort.TCP_ASCII);
                         if (brightness != string.Empty && brightness != "-1")
                         {
                             Label_Control_CM_Brightness_Value.Content = brightness;
@@ -1071,11 +1071,11 @@ namespace mdaTool.actionbar
                     {
                         // For example, contrast "40" is set to "39". Lower bounds are left to the
                         // device.
-                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "contrast", device.IP, 4660)) - 1;
+                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "contrast", device.IP, IPPort.TCP_ASCII)) - 1;
                         string value = curValue.ToString();
 
-                        await MdaCommand.Instance.SetCommand(device.Model, "contrast", string.Empty, device.IP, "set", value, 4660);
-                        string contrast = await MdaCommand.Instance.GetValueByCommand(device.Model, "contrast", device.IP, 4660);
+                        await MdaCommand.Instance.SetCommand(device.Model, "contrast", string.Empty, device.IP, "set", value, IPPort.TCP_ASCII);
+                        string contrast = await MdaCommand.Instance.GetValueByCommand(device.Model, "contrast", device.IP, IPPort.TCP_ASCII);
                         if (contrast != string.Empty && contrast != "-1")
                         {
                             Label_Control_CM_Contrast_Value.Content = contrast;
@@ -1098,11 +1098,11 @@ namespace mdaTool.actionbar
                 {
                     try
                     {
-                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "contrast", device.IP, 4660)) + 1;
+                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "contrast", device.IP, IPPort.TCP_ASCII)) + 1;
                         string value = curValue.ToString();
 
-                        await MdaCommand.Instance.SetCommand(device.Model, "contrast", string.Empty, device.IP, "set", value, 4660);
-                        string contrast = await MdaCommand.Instance.GetValueByCommand(device.Model, "contrast", device.IP, 4660);
+                        await MdaCommand.Instance.SetCommand(device.Model, "contrast", string.Empty, device.IP, "set", value, IPPort.TCP_ASCII);
+                        string contrast = await MdaCommand.Instance.GetValueByCommand(device.Model, "contrast", device.IP, IPPort.TCP_ASCII);
                         if (contrast != string.Empty && contrast != "-1")
                         {
                             Label_Control_CM_Contrast_Value.Content = contrast;
@@ -1127,11 +1127,11 @@ namespace mdaTool.actionbar
                     {
                         // "Sharpness" is capitalised here, unlike "brightness" and "contrast". The
                         // function names are passed through exactly as written.
-                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Sharpness", device.IP, 4660)) - 1;
+                        int curValue = int.Parse(await MdaCommand.Instance.GetValueByCommand(device.Model, "Sharpness", device.IP, IPPort.TCP_ASCII)) - 1;
                         string value = curValue.ToString();
 
-                        await MdaCommand.Instance.SetCommand(device.Model, "Sharpness", string.Empty, device.IP, "set", value, 4660);
-                        string sharpness = await MdaCommand.Instance.GetValueByCommand(device.Model, "Sharpness", device.IP, 4660);
+                        await MdaCommand.Instance.SetCommand(device.Model, "Sharpness", string.Empty, device.IP, "set", value, IPPort.TCP_ASCII);
+                        string sharpness = await MdaCommand.Instance.GetValueByCommand(device.Model, "Sharpness", device.IP, IPPort.TCP_ASCII);
                         if (sharpness != string.Empty && sharpness != "-1")
                         {
                             Label_Control_CM_Sharpness_Value.Content = sharpness;

@@ -866,7 +866,7 @@ namespace mdaTool.actionbar
                         if (Util.IsWPS(device.DeviceType))
                         {
                             Util.Log($"InstaShow _powerOnTime is {_powerOnTime}");
-                            await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, 5888);
+                            await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, IPPort.UDP_WPS);
                         }
                         else if (Util.IsProjector(device.DeviceType))
                         {
@@ -882,7 +882,7 @@ namespace mdaTool.actionbar
                                 else
                                 {
                                     Util.Log($"ZallaRo projector _powerOnTime is {_powerOnTime}");
-                                    await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, 8000);
+                                    await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, IPPort.TCP_CR);
                                 }
                             }
                             else
@@ -903,7 +903,7 @@ namespace mdaTool.actionbar
                                 try
                                 {
                                     Util.Log($"not projector _powerOnTime is {_powerOnTime}");
-                                    await MdaCommand.Instance.SetCommand(device.Model, "power", "ON", device.IP, "", "", 4660);
+                                    await MdaCommand.Instance.SetCommand(device.Model, "power", "ON", device.IP, "", "", IPPort.TCP_ASCII);
                                 }
                                 catch
                                 {
@@ -931,7 +931,7 @@ namespace mdaTool.actionbar
                         {
                             // Projectors use port 8000 and WPS devices use 5888, but only for the
                             // ZallaRo brand. Every other brand goes through PJLink.
-                            int port = Util.IsProjector(device.DeviceType) ? 8000 : 5888;
+                            int port = Util.IsProjector(device.DeviceType) ? IPPort.TCP_CR : IPPort.UDP_WPS;
                             if (device.Brand == "ZallaRo")
                             {
                                 Util.Log($"ZallaRo projector _powerOffTime is {_powerOffTime}");
@@ -948,7 +948,7 @@ namespace mdaTool.actionbar
                             try
                             {
                                 Util.Log($"not projector _powerOffTime is {_powerOffTime}");
-                                await MdaCommand.Instance.SetCommand(device.Model, "power", "OFF", device.IP, "", "", 4660);
+                                await MdaCommand.Instance.SetCommand(device.Model, "power", "OFF", device.IP, "", "", IPPort.TCP_ASCII);
                             }
                             catch
                             {

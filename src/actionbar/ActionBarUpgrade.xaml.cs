@@ -267,7 +267,7 @@ namespace mdaTool.actionbar
                 // With one device selected only monitors have their version read, on port 4660.
                 if (Util.IsMonitor(selectedDevices.First().DeviceType)) // Query monitor FW version
                 {
-                    Version = await MdaCommand.Instance.AsyncRead(Util.ZALLARO_MONITOR_FIRMWARE, selectedDevices.First().IP, 4660);
+                    Version = await MdaCommand.Instance.AsyncRead(Util.ZALLARO_MONITOR_FIRMWARE, selectedDevices.First().IP, IPPort.TCP_ASCII);
                 }
             }
             else

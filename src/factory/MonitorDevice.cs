@@ -64,9 +64,9 @@ namespace mdaTool.factory
             _node.SubType = Util.GetSubTypeFromJson(_node.modelName);
             // Reads go to port 4660 one after another, and each later read waits for the one
             // before it to finish.
-            _node.MacAddress = await MdaCommand.Instance.AsyncReadMACAddress(Util.ZALLARO_MONITOR_MACADDRESS, _node.IPAddress, 4660);
-            _node.MacRJ45 = await MdaCommand.Instance.AsyncReadMACAddress(Util.ZALLARO_MONITOR_RJ45_MAC, _node.IPAddress, 4660);
-            _node.serialNumber = await MdaCommand.Instance.AsyncRead(Util.ZALLARO_MONITOR_SERIALNUMBER, _node.IPAddress, 4660);
+            _node.MacAddress = await MdaCommand.Instance.AsyncReadMACAddress(Util.ZALLARO_MONITOR_MACADDRESS, _node.IPAddress, IPPort.TCP_ASCII);
+            _node.MacRJ45 = await MdaCommand.Instance.AsyncReadMACAddress(Util.ZALLARO_MONITOR_RJ45_MAC, _node.IPAddress, IPPort.TCP_ASCII);
+            _node.serialNumber = await MdaCommand.Instance.AsyncRead(Util.ZALLARO_MONITOR_SERIALNUMBER, _node.IPAddress, IPPort.TCP_ASCII);
             _node.displaySerialNumber = _node.serialNumber;
 
             // An RJ45 MAC that is "N/A", empty or all zeros counts as absent, and the general MAC
@@ -77,7 +77,7 @@ namespace mdaTool.factory
             }
             // Power is read last so that ExexuteSecondaryCommand sees the status from this pass;
             // it polls only while this value is "On", compared without regard to case.
-            _node.powerStatus = await MdaCommand.Instance.GetOnOffByCommand(_node.modelName, "Power", _node.IPAddress, 4660);
+            _node.powerStatus = await MdaCommand.Instance.GetOnOffByCommand(_node.modelName, "Power", _node.IPAddress, IPPort.TCP_ASCII);
         }
 
         public override async Task ExexuteSecondaryCommand(bool _isSelectedDevice, bool _isForce, System.Threading.CancellationTokenSource _tokenSource = null)
@@ -97,35 +97,35 @@ namespace mdaTool.factory
                         // Blank is set to "Off" and not read from the device, because the device
                         // is already known to be on here.
                         _node.blank = "Off";
-                        _node.inputSource = await MdaCommand.Instance.GetdiscreteNameByCommand(_node.modelName, "Video Source", _node.IPAddress, 4660);
-                        _node.volume = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Volume", _node.IPAddress, 4660);
-                        _node.brightness = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Backlight", _node.IPAddress, 4660);
-                        _node.muteMode = await MdaCommand.Instance.GetOnOffByCommand(_node.modelName, "Mute", _node.IPAddress, 4660);
+                        _node.inputSource = await MdaCommand.Instance.GetdiscreteNameByCommand(_node.modelName, "Video Source", _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.volume = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Volume", _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.brightness = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Backlight", _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.muteMode = await MdaCommand.Instance.GetOnOffByCommand(_node.modelName, "Mute", _node.IPAddress, IPPort.TCP_ASCII);
                         // Aspect ratio and picture mode take the input source read above, so that
                         // read has to come first.
-                        _node.aspectRatio = await MdaCommand.Instance.GetAspectRatioByCommand(_node.modelName, "Aspect Ratio", _node.IPAddress, _node.inputSource, 4660);
-                        _node.pictureMode = await MdaCommand.Instance.GetPictureModeByCommand(_node.modelName, "Picture Mode", _node.IPAddress, _node.inputSource, 4660);
+                        _node.aspectRatio = await MdaCommand.Instance.GetAspectRatioByCommand(_node.modelName, "Aspect Ratio", _node.IPAddress, _node.inputSource, IPPort.TCP_ASCII);
+                        _node.pictureMode = await MdaCommand.Instance.GetPictureModeByCommand(_node.modelName, "Picture Mode", _node.IPAddress, _node.inputSource, IPPort.TCP_ASCII);
                         // This read passes an extra argument of 10 that the other value reads do
                         // not pass.
-                        _node.DeviceRuntime = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Operation Time", _node.IPAddress, 10, 4660);
-                        _node.DeviceVersion = await MdaCommand.Instance.AsyncRead(Util.ZALLARO_MONITOR_FIRMWARE, _node.IPAddress, 4660);
-                        _node.subnetMask = await MdaCommand.Instance.AsyncReadNetworkSettings(Util.ZALLARO_MONITOR_SUBNETMASK, _node.IPAddress, 4660);
-                        _node.defaultGateway = await MdaCommand.Instance.AsyncReadNetworkSettings(Util.ZALLARO_MONITOR_DEFAULTGATE, _node.IPAddress, 4660);
-                        _node.wolStatus = await MdaCommand.Instance.AsyncReadOnOff(Util.ZALLARO_MONITOR_WOL_STATUS, _node.IPAddress, 4660);
+                        _node.DeviceRuntime = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Operation Time", _node.IPAddress, 10, IPPort.TCP_ASCII);
+                        _node.DeviceVersion = await MdaCommand.Instance.AsyncRead(Util.ZALLARO_MONITOR_FIRMWARE, _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.subnetMask = await MdaCommand.Instance.AsyncReadNetworkSettings(Util.ZALLARO_MONITOR_SUBNETMASK, _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.defaultGateway = await MdaCommand.Instance.AsyncReadNetworkSettings(Util.ZALLARO_MONITOR_DEFAULTGATE, _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.wolStatus = await MdaCommand.Instance.AsyncReadOnOff(Util.ZALLARO_MONITOR_WOL_STATUS, _node.IPAddress, IPPort.TCP_ASCII);
                         _node.keyLock = (MdaCommand.Instance.IsSupportFunctionName(_node.modelName, "Button Control")) ?
-                            await MdaCommand.Instance.GetEnableDisableByCommand(_node.modelName, "Button Control", _node.IPAddress, 4660) : "N/A";
+                            await MdaCommand.Instance.GetEnableDisableByCommand(_node.modelName, "Button Control", _node.IPAddress, IPPort.TCP_ASCII) : "N/A";
                         _node.remoteLock = (MdaCommand.Instance.IsSupportFunctionName(_node.modelName, "IR Control")) ?
-                            await MdaCommand.Instance.GetEnableDisableByCommand(_node.modelName, "IR Control", _node.IPAddress, 4660) : "N/A";
+                            await MdaCommand.Instance.GetEnableDisableByCommand(_node.modelName, "IR Control", _node.IPAddress, IPPort.TCP_ASCII) : "N/A";
                         _node.airIonizer = (MdaCommand.Instance.IsSupportFunctionName(_node.modelName, "Air Ionizer")) ?
-                            await MdaCommand.Instance.GetOnOffByCommand(_node.modelName, "Air Ionizer", _node.IPAddress, 4660) : "N/A";
+                            await MdaCommand.Instance.GetOnOffByCommand(_node.modelName, "Air Ionizer", _node.IPAddress, IPPort.TCP_ASCII) : "N/A";
 
                         // CM color management
-                        _node.CM_brightness = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Brightness", _node.IPAddress, 4660);
-                        _node.CM_contrast = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "contrast", _node.IPAddress, 4660);
-                        _node.CM_sharpnesss = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Sharpness", _node.IPAddress, 4660);
-                        _node.CM_colorTemp = await MdaCommand.Instance.GetdiscreteNameByCommand(_node.modelName, "Color Temp", _node.IPAddress, 4660);
-                        _node.CM_hue = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "hue", _node.IPAddress, 4660);
-                        _node.CM_chroma = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Chroma", _node.IPAddress, 4660);
+                        _node.CM_brightness = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Brightness", _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.CM_contrast = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "contrast", _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.CM_sharpnesss = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Sharpness", _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.CM_colorTemp = await MdaCommand.Instance.GetdiscreteNameByCommand(_node.modelName, "Color Temp", _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.CM_hue = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "hue", _node.IPAddress, IPPort.TCP_ASCII);
+                        _node.CM_chroma = await MdaCommand.Instance.GetValueByCommand(_node.modelName, "Chroma", _node.IPAddress, IPPort.TCP_ASCII);
                     }
                 }
             }

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 namespace mdaTool.factory
 {
     /// <summary>
-    /// Projector polling uses function-name reads with an 8000 timeout value; each read is also
+    /// Projector polling uses function-name reads on port 8000; each read is also
     /// given the node's current value.
     /// </summary>
     class ProjectorDevice : DMSDevice
@@ -71,18 +71,18 @@ namespace mdaTool.factory
             // skip this request.
             if (_node.MacAddress == "" || _node.MacAddress == "N/A")
             {
-                _node.MacAddress = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Mac Address", _node.MacAddress, _tokenSource, 8000);
+                _node.MacAddress = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Mac Address", _node.MacAddress, _tokenSource, IPPort.TCP_CR);
             }
             // Projectors have one MAC, and MacRJ45 copies it.
             _node.MacRJ45 = _node.MacAddress;
-            _node.powerStatus = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Power", _node.powerStatus, _tokenSource, 8000);
+            _node.powerStatus = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Power", _node.powerStatus, _tokenSource, IPPort.TCP_CR);
             _node.SubType = Util.GetSubTypeFromJson(_node.modelName);
             // Combo subtypes ask the device directly; only the exact reply "ANDROID" changes the
             // subtype to "Android", and any other reply keeps the subtype taken from the model
             // data.
             if (Util.IsComboSubType(_node.SubType))
             {
-                if (await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SUBTYPE_CMD, _node.IPAddress, "", null, 8000) == "ANDROID")
+                if (await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SUBTYPE_CMD, _node.IPAddress, "", null, IPPort.TCP_CR) == "ANDROID")
                 {
                     _node.SubType = "Android";
                 }
@@ -99,28 +99,28 @@ namespace mdaTool.factory
                 // every time.
                 if (_isForce || _isSelectedDevice || (min % 2) == 0)
                 {
-                    _node.inputSource = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Video Source", _node.inputSource, _tokenSource, 8000);
-                    _node.lightUsage = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Lamp Hour", _node.lightUsage, _tokenSource, 8000);
-                    _node.lampMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Lamp Mode", _node.lampMode, _tokenSource, 8000);
-                    _node.volume = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Volume", _node.volume, _tokenSource, 8000);
-                    _node.muteMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Mute", _node.muteMode, _tokenSource, 8000);
-                    _node.pictureMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Picture Mode", _node.pictureMode, _tokenSource, 8000);
-                    _node.blank = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Blank", _node.blank, _tokenSource, 8000);
-                    _node.aspectRatio = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Aspect Ratio", _node.aspectRatio, _tokenSource, 8000);
-                    _node.network = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Network standby", _node.network, _tokenSource, 8000);
+                    _node.inputSource = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Video Source", _node.inputSource, _tokenSource, IPPort.TCP_CR);
+                    _node.lightUsage = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Lamp Hour", _node.lightUsage, _tokenSource, IPPort.TCP_CR);
+                    _node.lampMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Lamp Mode", _node.lampMode, _tokenSource, IPPort.TCP_CR);
+                    _node.volume = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Volume", _node.volume, _tokenSource, IPPort.TCP_CR);
+                    _node.muteMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Mute", _node.muteMode, _tokenSource, IPPort.TCP_CR);
+                    _node.pictureMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Picture Mode", _node.pictureMode, _tokenSource, IPPort.TCP_CR);
+                    _node.blank = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Blank", _node.blank, _tokenSource, IPPort.TCP_CR);
+                    _node.aspectRatio = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Aspect Ratio", _node.aspectRatio, _tokenSource, IPPort.TCP_CR);
+                    _node.network = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Network standby", _node.network, _tokenSource, IPPort.TCP_CR);
                     // Wake-on-LAN is read only when the node has it enabled; otherwise it is shown
                     // as "N/A".
-                    _node.wolStatus = _node.wakeOnLan ? await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Wake On LAN", _node.wolStatus, _tokenSource, 8000) : "N/A";
-                    _node.DeviceVersion = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SYSFWVER_CMD, _node.IPAddress, "", null, 8000);
+                    _node.wolStatus = _node.wakeOnLan ? await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Wake On LAN", _node.wolStatus, _tokenSource, IPPort.TCP_CR) : "N/A";
+                    _node.DeviceVersion = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SYSFWVER_CMD, _node.IPAddress, "", null, IPPort.TCP_CR);
 
-                    var light2Usage = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_LIGHT2USAGE_CMD, _node.IPAddress, "", null, 8000);
+                    var light2Usage = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_LIGHT2USAGE_CMD, _node.IPAddress, "", null, IPPort.TCP_CR);
                     // An empty reply turns into "N/A". Unlike the filter check below, a null reply
                     // is stored unchanged.
                     _node.light2Usage = (light2Usage == "") ? "N/A" : light2Usage;
-                    var filterUsage = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_FILTERUSAGE_CMD, _node.IPAddress, "", null, 8000);
+                    var filterUsage = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_FILTERUSAGE_CMD, _node.IPAddress, "", null, IPPort.TCP_CR);
                     _node.filterUsage = String.IsNullOrEmpty(filterUsage) ? "N/A" : filterUsage;
 
-                    _node.displaySerialNumber = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SERIALNUMBER_CMD, _node.IPAddress, "", null, 8000);
+                    _node.displaySerialNumber = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SERIALNUMBER_CMD, _node.IPAddress, "", null, IPPort.TCP_CR);
                     // The serial handling depends on subtype: embedded models clear it, Windows
                     // models accept only replies longer than 12 characters, and the others keep
                     // the old serial if the reply is null or empty.
@@ -130,7 +130,7 @@ namespace mdaTool.factory
                     }
                     else if (Util.IsWindowsSubType(_node.SubType))
                     {
-                        string windowsSn = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SERIALNUMBER_CMD, _node.IPAddress, "", null, 8000);
+                        string windowsSn = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SERIALNUMBER_CMD, _node.IPAddress, "", null, IPPort.TCP_CR);
                         // A reply of 12 characters or fewer is logged and the previous serial is
                         // kept.
                         if (windowsSn.Length > 12)
@@ -144,7 +144,7 @@ namespace mdaTool.factory
                     }
                     else
                     {
-                        string serialNum = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SERIALNUMBER_CMD, _node.IPAddress, "", null, 8000);
+                        string serialNum = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_SERIALNUMBER_CMD, _node.IPAddress, "", null, IPPort.TCP_CR);
                         _node.serialNumber = string.IsNullOrEmpty(serialNum) ? _node.serialNumber : serialNum;
                     }
                 }
@@ -153,9 +153,9 @@ namespace mdaTool.factory
                 // and they ignore the even-minute rule.
                 if (_isSelectedDevice)
                 {
-                    _node.brightness = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Brightness", _node.brightness, _tokenSource, 8000);
-                    _node.highAltitude = await MdaCommand.Instance.AyncReadByCommand("*highaltitude=?#", _node.IPAddress, _node.highAltitude, _tokenSource, 8000);
-                    _node.monitorOut = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Monitor Out", _node.monitorOut, _tokenSource, 8000);
+                    _node.brightness = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Brightness", _node.brightness, _tokenSource, IPPort.TCP_CR);
+                    _node.highAltitude = await MdaCommand.Instance.AyncReadByCommand("*highaltitude=?#", _node.IPAddress, _node.highAltitude, _tokenSource, IPPort.TCP_CR);
+                    _node.monitorOut = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Monitor Out", _node.monitorOut, _tokenSource, IPPort.TCP_CR);
                 }
             } // isPowerOn
             else

@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 namespace mdaTool.factory
 {
     /// <summary>
-    /// Wireless presentation system polling. It uses the projector schedule path and a 5888 timeout
-    /// value on every read.
+    /// Wireless presentation system polling. It uses the projector schedule path and port 5888
+    /// on every read.
     /// </summary>
     class WPSDevice : DMSDevice
     {
@@ -83,10 +83,10 @@ namespace mdaTool.factory
             // The MAC is read only while it is unknown; MacRJ45 then copies it.
             if (_node.MacAddress == "" || _node.MacAddress == "N/A")
             {
-                _node.MacAddress = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Mac Address", _node.MacAddress, _tokenSource, 5888);
+                _node.MacAddress = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Mac Address", _node.MacAddress, _tokenSource, IPPort.UDP_WPS);
             }
             _node.MacRJ45 = _node.MacAddress;
-            _node.powerStatus = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Power", _node.powerStatus, _tokenSource, 5888);
+            _node.powerStatus = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Power", _node.powerStatus, _tokenSource, IPPort.UDP_WPS);
             _node.SubType = Util.GetSubTypeFromJson(_node.modelName);
         }
 
@@ -100,29 +100,29 @@ namespace mdaTool.factory
                 // Wi-Fi and pairing values are read with an empty default value.
                 if (_isForce || _isSelectedDevice || (min % 2) == 0)
                 {
-                    _node.presenting = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Presenting", "", _tokenSource, 5888);
-                    _node.sSID = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "SSID", "", _tokenSource, 5888);
-                    _node.wanConnectionStatus = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "WAN Connection Status", "", _tokenSource, 5888);
-                    _node.wanConnectionType = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "WAN Connection Type", "", _tokenSource, 5888);
-                    _node.twoDotFourGChannel = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "2.4GHz Channel", "", _tokenSource, 5888);
-                    _node.fiveGChannel = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "5GHz Channel", "", _tokenSource, 5888);
-                    _node.dfsMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "DFS Mode", "", _tokenSource, 5888);
-                    _node.mobileProjection = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Mobile Projection", "", _tokenSource, 5888);
-                    _node.appConnection = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "APP connecting", "", _tokenSource, 5888);
-                    _node.CB_networkStandby = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Network Standby After Idle", "", _tokenSource, 5888);
-                    _node.CB_HDCPMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "HDCP Mode", "", _tokenSource, 5888);
+                    _node.presenting = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Presenting", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.sSID = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "SSID", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.wanConnectionStatus = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "WAN Connection Status", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.wanConnectionType = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "WAN Connection Type", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.twoDotFourGChannel = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "2.4GHz Channel", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.fiveGChannel = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "5GHz Channel", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.dfsMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "DFS Mode", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.mobileProjection = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Mobile Projection", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.appConnection = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "APP connecting", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.CB_networkStandby = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Network Standby After Idle", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.CB_HDCPMode = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "HDCP Mode", "", _tokenSource, IPPort.UDP_WPS);
 
-                    _node.twoDotFourGHz = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "2.4GHz", "", _tokenSource, 5888);
-                    _node.startPairing = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Start Pairing", "", _tokenSource, 5888);
-                    _node.screenMessage = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Screen Message", "", _tokenSource, 5888);
+                    _node.twoDotFourGHz = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "2.4GHz", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.startPairing = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Start Pairing", "", _tokenSource, IPPort.UDP_WPS);
+                    _node.screenMessage = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Screen Message", "", _tokenSource, IPPort.UDP_WPS);
 
-                    _node.deviceStatus = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_WPS_RXUPDATINGSTATUS, _node.IPAddress, "", null, 5888);
+                    _node.deviceStatus = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_WPS_RXUPDATINGSTATUS, _node.IPAddress, "", null, IPPort.UDP_WPS);
                 }
                 // Serial number and firmware are read on every pass while power is on, outside the
                 // even-minute throttling.
-                _node.serialNumber = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_WPS_SERIALNUMBER_CMD, _node.IPAddress, "", null, 5888);
+                _node.serialNumber = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_WPS_SERIALNUMBER_CMD, _node.IPAddress, "", null, IPPort.UDP_WPS);
                 _node.displaySerialNumber = _node.serialNumber;
-                _node.DeviceVersion = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_WPS_FIRMWARE_CMD, _node.IPAddress, "", null, 5888);
+                _node.DeviceVersion = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_WPS_FIRMWARE_CMD, _node.IPAddress, "", null, IPPort.UDP_WPS);
             } // isPowerOn
             else
             {

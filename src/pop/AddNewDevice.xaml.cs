@@ -271,12 +271,12 @@ namespace mdaTool.pop
                 { 
                     //Set timer to make sure get model name in time.
                    
-                    var zallaroTask = MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_MODELNAME_CMD, ip, "", null, 8000);
+                    var zallaroTask = MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_MODELNAME_CMD, ip, "", null, IPPort.TCP_CR);
                     var pjlinkTASK = MdaCommand.Instance.PJLinkReadModelName(ip);
                     // Same command as the first probe, sent to a different port. An answer here is
                     // logged as WPS.
-                    var wpsTASK = MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_MODELNAME_CMD, ip, "", null, 5888);
-                    var monitorTASK = MdaCommand.Instance.AsyncRead(Util.ZALLARO_MONITOR_MODELNAME, ip, 4660);
+                    var wpsTASK = MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_MODELNAME_CMD, ip, "", null, IPPort.UDP_WPS);
+                    var monitorTASK = MdaCommand.Instance.AsyncRead(Util.ZALLARO_MONITOR_MODELNAME, ip, IPPort.TCP_ASCII);
                     var lcdTASK = MdaCommand.Instance.AsyncCommunicate(Util.LCD_MODELNAME, ip, 5040);
 
                     strModelName = await zallaroTask;

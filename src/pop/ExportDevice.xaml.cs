@@ -237,21 +237,21 @@ namespace mdaTool.pop
             // Projectors return here, so the monitor, WPS and LCD branches never see them.
             if (Util.IsProjector(type))
             {
-                string readState = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKSTATUS_CMD, ip, "", null, 8000);
+                string readState = await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKSTATUS_CMD, ip, "", null, IPPort.TCP_CR);
                 // Any reply other than "ON" or "OFF" sends nothing. Either branch ends in the
                 // state that was read.
                 if (readState == "ON")
                 {
-                    await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKOFF_CMD, ip, "", null, 8000);
+                    await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKOFF_CMD, ip, "", null, IPPort.TCP_CR);
                     // The pause keeps the changed blank state on screen before it is restored.
                     System.Threading.Thread.Sleep(2000);
-                    await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKON_CMD, ip, "", null, 8000);
+                    await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKON_CMD, ip, "", null, IPPort.TCP_CR);
                 }
                 else if (readState == "OFF")
                 {
-                    await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKON_CMD, ip, "", null, 8000);
+                    await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKON_CMD, ip, "", null, IPPort.TCP_CR);
                     System.Threading.Thread.Sleep(2000);
-                    await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKOFF_CMD, ip, "", null, 8000);
+                    await MdaCommand.Instance.AyncReadByCommand(Util.ZALLARO_PROJECTOR_BLANKOFF_CMD, ip, "", null, IPPort.TCP_CR);
                 }
                 return;
             }
@@ -259,39 +259,39 @@ namespace mdaTool.pop
             if (Util.IsMonitor(type))
             {
                 string modelName = ((ExportDeviceInfo)(identifyBtn.DataContext)).Model;
-                string readPower = await MdaCommand.Instance.GetOnOffByCommand(modelName, "power", ip, 4660);
+                string readPower = await MdaCommand.Instance.GetOnOffByCommand(modelName, "power", ip, IPPort.TCP_ASCII);
                 // Any reading other than "On" takes the else branch, which leaves the monitor off
                 // at the end.
                 if (readPower == "On")
                 {
-                    await MdaCommand.Instance.SetCommand(modelName, "power", "OFF", ip, "", "", 4660);
+                    await MdaCommand.Instance.SetCommand(modelName, "power", "OFF", ip, "", "", IPPort.TCP_ASCII);
                     System.Threading.Thread.Sleep(2500);
-                    await MdaCommand.Instance.SetCommand(modelName, "power", "ON", ip, "", "", 4660);
+                    await MdaCommand.Instance.SetCommand(modelName, "power", "ON", ip, "", "", IPPort.TCP_ASCII);
                 }
                 else
                 {
-                    await MdaCommand.Instance.SetCommand(modelName, "power", "ON", ip, "", "", 4660);
+                    await MdaCommand.Instance.SetCommand(modelName, "power", "ON", ip, "", "", IPPort.TCP_ASCII);
                     System.Threading.Thread.Sleep(3000);
-                    await MdaCommand.Instance.SetCommand(modelName, "power", "OFF", ip, "", "", 4660);
+                    await MdaCommand.Instance.SetCommand(modelName, "power", "OFF", ip, "", "", IPPort.TCP_ASCII);
                 }
             }
             else if (Util.IsWPS(type))
             {
                 string modelName = ((ExportDeviceInfo)(identifyBtn.DataContext)).Model;
-                string readPower = await MdaCommand.Instance.AyncReadByFunc(modelName, ip, "Power", "", null, 5888);
+                string readPower = await MdaCommand.Instance.AyncReadByFunc(modelName, ip, "Power", "", null, IPPort.UDP_WPS);
                 // This follows the monitor pattern with a 6000 pause. A reading other than "On"
                 // ends with the device switched off.
                 if (readPower == "On")
                 {
-                    await MdaCommand.Instance.AyncSend(modelName, "Power", "Off", ip, 5888);
+                    await MdaCommand.Instance.AyncSend(modelName, "Power", "Off", ip, IPPort.UDP_WPS);
                     System.Threading.Thread.Sleep(6000);
-                    await MdaCommand.Instance.AyncSend(modelName, "Power", "On", ip, 5888);
+                    await MdaCommand.Instance.AyncSend(modelName, "Power", "On", ip, IPPort.UDP_WPS);
                 }
                 else
                 {
-                    await MdaCommand.Instance.AyncSend(modelName, "Power", "On", ip, 5888);
+                    await MdaCommand.Instance.AyncSend(modelName, "Power", "On", ip, IPPort.UDP_WPS);
                     System.Threading.Thread.Sleep(6000);
-                    await MdaCommand.Instance.AyncSend(modelName, "Power", "Off", ip, 5888);
+                    await MdaCommand.Instance.AyncSend(modelName, "Power", "Off", ip, IPPort.UDP_WPS);
                 }
             }
             else if (Util.IsLCD(type))
