@@ -260,9 +260,9 @@ namespace mdaTool
                 SetFlash[5] = 0xE1;                                  // Command
                 // BootloaderSize is sent big-endian in two bytes. Values of 65536 or more make
                 // Convert.ToByte throw.
-                Offset = (int)(BootloaderSize / 0x100);
+                Offset = BootloaderSize / 0x100;
                 SetFlash[6] = Convert.ToByte(Offset);                // SubValue
-                Offset = (int)(BootloaderSize % 0x100);
+                Offset = BootloaderSize % 0x100;
                 SetFlash[7] = Convert.ToByte(Offset);                // SubValue
                 //Get ATOP Record
                 if (flashinfo[0] < 0x10)
@@ -492,7 +492,7 @@ namespace mdaTool
                 // The sum skips the first BootloaderSize * 1024 bytes, so BootloaderSize is given
                 // in KiB. For example, 64 starts the sum at byte 65536. If the file is shorter
                 // than that, the sum is 0.
-                for (long i = BootloaderSize*0x400; i < (long)(byts.Length); i++)
+                for (long i = BootloaderSize*0x400; i < byts.Length; i++)
                 {
                     CheckSum = CheckSum + byts[i];
                 }
@@ -1258,7 +1258,7 @@ namespace mdaTool
                 // The constant length 0x0B is spread over four big-endian bytes, so the result is
                 // 00 00 00 0B.
                 SetIMG[2] = (byte)((0x0B) / 0xFFFFFF);             // Packet Length
-                Offset = (int)((0x0B) % 0xFFFFFF);
+                Offset = (0x0B) % 0xFFFFFF;
                 SetIMG[3] = Convert.ToByte((Offset) / 0xFFFF);     // Packet Length
                 Offset = Offset % 0x10000;
                 SetIMG[4] = Convert.ToByte(Offset / 0x100);        // Packet Length
@@ -1321,7 +1321,7 @@ namespace mdaTool
                 int filesize = Convert.ToInt32(DataFile.Length);
                 byte[] byts = br.ReadBytes(filesize);
                 long CheckSum = 0;
-                for (long i = BootloaderSize * 0x400; i < (long)(byts.Length); i++)
+                for (long i = BootloaderSize * 0x400; i < byts.Length; i++)
                 {
                     CheckSum = CheckSum + byts[i];
                 }

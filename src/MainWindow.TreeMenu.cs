@@ -532,7 +532,7 @@ namespace mdaTool
 
         private void treeView_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            TreeViewItem treeViewItem = VisualUpwardSearch(e.OriginalSource as DependencyObject) as TreeViewItem;
+            TreeViewItem treeViewItem = VisualUpwardSearch(e.OriginalSource as DependencyObject);
             if (treeViewItem != null)
             {
                 // Right-clicking inside a multi-selection leaves the selection as it is. Otherwise

@@ -136,9 +136,9 @@ namespace mdaTool
             // receive the new description. Each matching item's Tag must hold an MDATreeNode.
             foreach (var o in FindVisualChildren<System.Windows.Controls.TreeViewItem>(root))
             {
-                if((o as System.Windows.Controls.TreeViewItem).Header.ToString()== name)
+                if(o.Header.ToString()== name)
                 {
-                    MDATreeNode node = (MDATreeNode)(o as System.Windows.Controls.TreeViewItem).Tag;
+                    MDATreeNode node = (MDATreeNode)o.Tag;
                     if(newDescription!= "MDA_NullString" || newDescription != "")
                     {
                         node.description = newDescription;

@@ -126,11 +126,10 @@ namespace mdaTool.actionbar
         }
 
         /// <summary>
-        /// These divisors work in plain thousands of bytes, whatever the names say. oneMega turns
-        /// bytes into thousands, twentyMega is compared against that result (20,000,000 bytes), and
-        /// FiveHundredMega is 500,000,000 bytes.
+        /// oneKilo turns bytes into thousands of bytes, twentyMega is compared against that result
+        /// (20,000,000 bytes), and FiveHundredMega is 500,000,000 bytes.
         /// </summary>
-        private const int oneMega = 1000;
+        private const int oneKilo = 1000;
         private const int FiveHundredMega = 500000000;
         private const int twentyMega = 20000;
         /// <summary>
@@ -230,16 +229,16 @@ namespace mdaTool.actionbar
             // Both steps go through the dispatcher, so this can be called from worker threads such
             // as the install loops. They are queued in order, so the mask hides before the dialog
             // opens.
-            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+            Application.Current.Dispatcher.BeginInvoke(() =>
             {
                 GridRefresh.Visibility = Visibility.Hidden;
-            }));
-            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+            });
+            Application.Current.Dispatcher.BeginInvoke(() =>
             {
                 var dlg = new Dialog(title, content);
                 dlg.Topmost = true;
                 dlg.Show();
-            }));
+            });
         }
 
         public void LocalMsgFromClient(string command, JObject jObj)
@@ -413,7 +412,7 @@ namespace mdaTool.actionbar
                 // Integer division by 500,000,000 bytes, with a floor of 1. A 1,200,000,000-byte
                 // package gives 2 and a 300,000,000-byte package gives 1. The result sets how many
                 // 60-second waits happen at the end.
-                long delayCount = (long)((fileSize / FiveHundredMega) > 1 ? (fileSize / FiveHundredMega) : 1);
+                long delayCount = (fileSize / FiveHundredMega) > 1 ? (fileSize / FiveHundredMega) : 1;
                 count = (int)delayCount;
                 Util.Log("fileSize: " + fileSize + " delayCount: " + delayCount);
                 foreach (var device in _selectedDevices)
@@ -831,7 +830,7 @@ namespace mdaTool.actionbar
                     // Bytes are divided by 1000. Files up to 20,000,000 bytes get 1. Larger files
                     // get (bytes / 1000) / 20000, so a 50,000,000-byte file gives 50,000 / 20,000
                     // = 2. Each of the 50 progress steps then waits 600 ms, 30 s per device.
-                    long delayCount = (long)((fileSize / oneMega) > twentyMega ? ((fileSize / oneMega) / twentyMega) : 1);
+                    long delayCount = (fileSize / oneKilo) > twentyMega ? ((fileSize / oneKilo) / twentyMega) : 1;
 
                     Util.Log("fileSize: " + fileSize + " delayCount: " + delayCount);
 
@@ -1009,7 +1008,7 @@ namespace mdaTool.actionbar
                         // Same rule as the Android path: 1 up to 20,000,000 bytes, else (bytes /
                         // 1000) / 20000. A 60,000,000-byte exe gives 3, that is 900 ms per step
                         // and 45 s per device.
-                        long delayCount = (long)((fileSize / oneMega) > twentyMega ? ((fileSize / oneMega) / twentyMega) : 1);
+                        long delayCount = (fileSize / oneKilo) > twentyMega ? ((fileSize / oneKilo) / twentyMega) : 1;
 
                         Util.Log("fileSize: " + fileSize + " delayCount: " + delayCount);
 
