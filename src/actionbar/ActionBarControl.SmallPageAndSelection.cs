@@ -56,7 +56,6 @@ namespace mdaTool.actionbar
                 Grid.SetColumn(Power_Separator, 1);
 
                 //Control - Multi Select
-                MovePosition(BorderShutdown, 0, 0);
                 Grid_Control_Multi.RowDefinitions.Add(new RowDefinition()
                 {
                     Height = new GridLength(30)
