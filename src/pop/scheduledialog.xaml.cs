@@ -125,8 +125,7 @@ namespace mdaTool.pop
             }
             else
             {
-                int weekNum;
-                ButtonAccept.IsEnabled = int.TryParse(TextBoxWeekNum.Text, out weekNum) && weekNum >= 1 && weekNum <= 99;
+                TextBoxWeekNum_TextChanged(TextBoxWeekNum, null);
             }
         }
 
@@ -140,8 +139,7 @@ namespace mdaTool.pop
             }
             else
             {
-                int weekNum;
-                ButtonAccept.IsEnabled = int.TryParse(TextBoxWeekNum.Text, out weekNum) && weekNum >= 1 && weekNum <= 99;
+                TextBoxWeekNum_TextChanged(TextBoxWeekNum, null);
             }
         }
 
