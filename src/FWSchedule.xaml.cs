@@ -456,7 +456,7 @@ namespace mdaTool
           return false;
         }
         await Task.Delay(3000);
-        _clientCommunicater.StopListenClient();
+        StopLocalListener();
         return true;
       }
 
