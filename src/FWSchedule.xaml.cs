@@ -462,7 +462,7 @@ namespace mdaTool
 
       public void LocalMsgFromClient(string command, JObject jObj)
       {
-        if (command == "device/fw/progress/update")
+        if (command == "device/fw/progress/update" && jObj["message"]?["status"]?.ToString() == "2")
         {
           showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
         }

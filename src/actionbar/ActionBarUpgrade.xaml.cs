@@ -243,8 +243,8 @@ namespace mdaTool.actionbar
 
         public void LocalMsgFromClient(string command, JObject jObj)
         {
-            // Any message on this command is treated as a failed update.
-            if (command == "device/fw/progress/update")
+            // Only a progress message with status 2 reports a failed update.
+            if (command == "device/fw/progress/update" && jObj["message"]?["status"]?.ToString() == "2")
             {
                 showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
             }

@@ -529,12 +529,12 @@ namespace mdaTool.pop
         }
 
         /// <summary>
-        /// Message handler for the client communicator. Only the firmware progress update command
-        /// gets a reaction, and that reaction is a failure dialog.
+        /// Message handler for the client communicator. Only a firmware progress update with status 2
+        /// (failed) gets a reaction, and that reaction is a failure dialog.
         /// </summary>
         public void AddMsgFromClient(string command, JObject jObj)
         {
-            if (command == "device/fw/progress/update")
+            if (command == "device/fw/progress/update" && jObj["message"]?["status"]?.ToString() == "2")
             {
                 showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
                 return;
