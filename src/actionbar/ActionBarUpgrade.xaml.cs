@@ -291,7 +291,8 @@ namespace mdaTool.actionbar
             {
                 return;
             }
-            _infos = new Dictionary<string, List<DeviceAPPInfo>>();
+            // The fetches add into this call's dictionary, even if a later call has swapped the field.
+            var infos = _infos = new Dictionary<string, List<DeviceAPPInfo>>();
 
             // App lists are fetched from all devices in parallel. The lock is needed because
             // Dictionary.Add is not thread-safe, and Add throws if two selected devices share a
@@ -302,9 +303,9 @@ namespace mdaTool.actionbar
                     taskList.Add(Task.Run(async () => // 抓 App 資訊
                     {
                         var deviceApps = await ReceiveAppInfo(device.IP);
-                        lock (_infos)
+                        lock (infos)
                         {
-                            _infos.Add(device.Name, deviceApps);
+                            infos.Add(device.Name, deviceApps);
                         }
                     }));
 
@@ -419,8 +420,9 @@ namespace mdaTool.actionbar
                 {
                     Util.Log("device.MacAddress : " + device.MacAddress + " device.Model: " + device.Model + " device.DeviceVersion: " + device.DeviceVersion);
                     // The download path comes from the model table's first device entry for this
-                    // model. Only when that path is empty is the online service asked.
-                    var dps = MdaCommand.Instance.models[device.Model].response.devices[0].OTAdownloadPath;
+                    // model. Only when that path is empty, or the model is not in the table, is the
+                    // online service asked.
+                    var dps = MdaCommand.Instance.models.TryGetValue(device.Model, out var mda) ? mda.response.devices[0].OTAdownloadPath : null;
                     string newPath = "";
                     Util.Log("download path " + dps);
                     if ((dps != null) && (dps != ""))
@@ -744,11 +746,11 @@ namespace mdaTool.actionbar
             {
                 if (Util.IsWindowsSubType(_selectedDevices.First().DeviceSubType))
                 {
-                    WindowsAddAPP();
+                    await WindowsAddAPP();
                 }
                 else
                 {
-                    AndroidAddAPP();
+                    await AndroidAddAPP();
                 }
             }
             catch (Exception ex)
@@ -757,7 +759,7 @@ namespace mdaTool.actionbar
             }
         }
 
-        private async void AndroidAddAPP()
+        private async Task AndroidAddAPP()
         {
             OpenFileDialog openDialog = new OpenFileDialog();
             openDialog.DefaultExt = ".apk";
@@ -895,7 +897,7 @@ namespace mdaTool.actionbar
             }
         }
 
-        private async void WindowsAddAPP()
+        private async Task WindowsAddAPP()
         {
             OpenFileDialog openDialog = new OpenFileDialog();
             openDialog.DefaultExt = ".exe";
