@@ -261,6 +261,7 @@ namespace mdaTool.actionbar
                 colorCalibrationPop.ShowDialog();
                 if (colorCalibrationPop.DialogResult == false)
                 {
+                    schedule.StopTimer();
                     return;
                 }
             }
