@@ -661,6 +661,9 @@ namespace mdaTool {
             } catch (KeyNotFoundException) {
                 Util.Log("Lack Json File " + modelName);
                 LackJsonFile(modelName);
+            } catch (FormatException) {
+                // A failed read gives "", which is no number, so no name matches.
+                Util.Log("Can't get " + funcName + " value");
             }
 
             CommandLog(ip, funcName, discreteName);
@@ -711,9 +714,11 @@ namespace mdaTool {
         public async Task<string> GetPictureModeByCommand(string modelName, string funcName, string ip, string source, int port = IPPort.TCP_ASCII) {
 
             string item = await GetCommand(modelName, funcName, ip, port);
-            // Throws if the read failed. GetCommand returns "" for a missing JSON and "-1" for an
-            // unknown function; "-1" parses, but then matches nothing.
-            int value = int.Parse(item);
+            // A failed read or a missing JSON gives "", which is "N/A". GetCommand returns "-1" for
+            // an unknown function; "-1" parses, but then matches nothing.
+            if (!int.TryParse(item, out int value)) {
+                return "N/A";
+            }
             int condition_id = Util.CondictionIDMapping(source);
             string pictureMode = "N/A";
             try {
@@ -759,12 +764,11 @@ namespace mdaTool {
         }
 
         /// <summary>
-        /// The value from GetCommand has already been through MonitorParse, so this strips the
-        /// header a second time.
+        /// The value from GetCommand has already been through MonitorParse.
         /// </summary>
         public async Task<string> GetRTCCommand(string modelName, string RTCCommand, string ip) {
             string jsonCommand = await GetCommand(modelName, RTCCommand, ip);
-            return MonitorParse(jsonCommand);
+            return jsonCommand;
         }
 
         public async Task SetRTCCommand(string modelName, string RTCCommand, string value, string ip) {
