@@ -1506,6 +1506,8 @@ namespace mdaTool
                         }
                         string reason = "";
                         string fail_code = "9999";
+                        hasControl = false;
+                        wakeOnLan = false;
                         JObject jobj = null;
                         var store = new DMSDeviceStore(targetNode);
 
@@ -1545,6 +1547,7 @@ namespace mdaTool
                                 else if (Util.IsProjector(targetNode.deviceType))
                                 {
                                     {
+                                        hasControl = true;
                                         wakeOnLan = true;
                                         await _lanCommunicater.WakeOnLAN(targetNode, targetNode.MacAddress);
                                     }
@@ -1644,8 +1647,15 @@ namespace mdaTool
                             }
                             catch (Exception e)
                             {
+                                // The control step threw before it stored a result: the failure is reported.
                                 Util.Log($"Get Result From localControlProgressTable Failed: {e}");
-                                continue;
+                                result = new JObject
+                            {
+                                { "status_progress_id", progressID},
+                                { "status", 2},
+                                { "failed_code", fail_code},
+                                { "failed_reason", reason}
+                            };
                             }
                         }
 
@@ -2238,7 +2248,15 @@ namespace mdaTool
                         reportProgressTimer.Interval = new TimeSpan(0, 0, 5);
                         reportProgressTimer.Tick += async (sender, e) =>
                         {
-                            string percentage = fwDownloadList[downloadPath];
+                            // The entry is gone once another request's timer took the finished file, or
+                            // once the download failed and its file was deleted.
+                            string percentage = fwDownloadList.ContainsKey(downloadPath) ? fwDownloadList[downloadPath] : File.Exists(downloadPath) ? "100" : null;
+                            if (percentage == null)
+                            {
+                                reportProgressTimer.Stop();
+                                await _cloudCommunicater.FwProgressUpdateAPI(new JsonFactory().fw_progress(item, 2));
+                                return;
+                            }
                             fw_progress["percentage"] = percentage;
                             Util.Log($"[Cloud]Fw is downloading, percentage={percentage} ");
                             if (percentage == "0" || percentage == "1" || percentage == "100")
@@ -2333,6 +2351,8 @@ namespace mdaTool
                             if (md5OnCloud != md5local)
                             {
                                 Util.Log("[Cloud]check fm md5 is failed");
+                                fwDownloadList.Remove(downloadPath);
+                                File.Delete(downloadPath);
                             }
                             else
                             {
